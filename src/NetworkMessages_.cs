@@ -2,10 +2,6 @@ using System;
 using RtmMessages_;
 using UnityEngine;
 
-public delegate void BoolStringMessageParameterHandler(bool reliable, string senderId, Message message);
-
-public delegate void MessageIncomeHandler(bool isReliable, string senderId, Message message);
-
 [Serializable]
 public struct RecordData
 {

@@ -232,8 +232,8 @@ public class RtmGooglePlay : RtmInterface, RealTimeMultiplayerListener
     /// </summary>
     public void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data)
     {
-        byte targetViewId;
-        RtmMessages_.Message message = RtmDataManipulator.DeserializeMessage(data, out targetViewId);
+        byte targetViewId = 0;
+        RtmMessages_.Message message = RtmDataManipulator.DeserializeMessage(data, ref targetViewId);
         if (message == null)
         {
             return;

@@ -1,0 +1,190 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+
+/// <summary>
+/// The start: does what the Unity player does. It registers the scenes, loads the first one and
+/// runs frames from the commands typed on standard input, one a line.
+/// </summary>
+public static class Program
+{
+    private const float FrameSeconds = 0.02f;
+
+    public static void Main()
+    {
+        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+
+        Engine.RegisterScene("consent", StartScenes.BuildConsent);
+        Engine.RegisterScene("intro", StartScenes.BuildIntro);
+        Engine.RegisterScene("garage", GarageScene.Build);
+        Engine.RegisterScene("road1", Road1Scene.Build);
+        GooglePlayGames.Peer.MessageSent += PrintSent;
+
+        Engine.LoadFirstScene("consent");
+
+        string line;
+        while (!Engine.QuitRequested && null != (line = Console.ReadLine()))
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+
+            if (line == "quit")
+            {
+                Engine.Print("quit");
+                break;
+            }
+
+            try
+            {
+                Run(line);
+            }
+            catch (Exception e)
+            {
+                Engine.Print("error: " + line + ": " + e.Message);
+            }
+        }
+
+        Console.Out.Flush();
+    }
+
+    private static void Run(string line)
+    {
+        var space = line.IndexOf(' ');
+        var command = space < 0 ? line : line.Substring(0, space);
+        var argument = space < 0 ? string.Empty : line.Substring(space + 1).Trim();
+
+        switch (command)
+        {
+            case "frames":
+                Frames(int.Parse(argument));
+                break;
+            case "seconds":
+                Frames((int)Math.Round(float.Parse(argument) / FrameSeconds));
+                break;
+            case "press":
+                var target = FindActive(argument);
+                target.SendMessage("OnPress", true);
+                Frames(1);
+                target.SendMessage("OnPress", false);
+                Frames(1);
+                break;
+            case "hold":
+                FindActive(argument).SendMessage("OnPress", true);
+                break;
+            case "release":
+                FindActive(argument).SendMessage("OnPress", false);
+                break;
+            case "key":
+                Input.SetKeyHeld(ParseKey(argument), true);
+                Frames(1);
+                Input.SetKeyHeld(ParseKey(argument), false);
+                Frames(1);
+                break;
+            case "keydown":
+                Input.SetKeyHeld(ParseKey(argument), true);
+                break;
+            case "keyup":
+                Input.SetKeyHeld(ParseKey(argument), false);
+                break;
+            case "tilt":
+                var acceleration = Input.acceleration;
+                acceleration.x = float.Parse(argument);
+                Input.acceleration = acceleration;
+                break;
+            case "type":
+                if (!TouchScreenKeyboard.FinishOpen(argument))
+                {
+                    throw new InvalidOperationException("no keyboard is open");
+                }
+                Frames(1);
+                break;
+            case "background":
+                Engine.ApplicationPause(true);
+                break;
+            case "foreground":
+                Engine.ApplicationPause(false);
+                break;
+            case "show":
+                Show.Print();
+                break;
+            case "peer":
+                PeerCommands.Run(argument);
+                break;
+            default:
+                throw new InvalidOperationException("unknown command");
+        }
+    }
+
+    private static void Frames(int count)
+    {
+        for (int i = 0; i < count && !Engine.QuitRequested; i++)
+        {
+            Engine.Frame();
+        }
+    }
+
+    private static KeyCode ParseKey(string name)
+    {
+        return (KeyCode)Enum.Parse(typeof(KeyCode), name, true);
+    }
+
+    /// <summary>
+    /// The active object of that name; NAME#N picks the Nth of that name.
+    /// </summary>
+    private static GameObject FindActive(string name)
+    {
+        var index = 1;
+        var hash = name.LastIndexOf('#');
+        if (hash > 0)
+        {
+            index = int.Parse(name.Substring(hash + 1));
+            name = name.Substring(0, hash);
+        }
+
+        foreach (var go in Engine.SceneObjects)
+        {
+            if (go && go.name == name && go.activeInHierarchy && 0 == --index)
+            {
+                return go;
+            }
+        }
+
+        throw new InvalidOperationException("no active object " + name);
+    }
+
+    /// <summary>
+    /// Prints each message the game sends, decoded with the game's own RtmDataManipulator.
+    /// </summary>
+    private static void PrintSent(bool reliable, string participantId, byte[] data)
+    {
+        byte viewId = 0;
+        var message = RtmDataManipulator.DeserializeMessage(data, ref viewId);
+        if (null == message)
+        {
+            Engine.Print("sent: unknown " + data.Length + " bytes");
+            return;
+        }
+
+        var text = new StringBuilder("sent: " + message.GetType().Name);
+        if (viewId != (byte)RtmView.EnViewId.NoViews)
+        {
+            text.Append(" view=" + viewId);
+        }
+
+        foreach (var field in message.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            var value = field.GetValue(message);
+            var array = value as Array;
+            text.Append(" " + field.Name + "=" + (null != array ? array.Length.ToString() : Convert.ToString(value, CultureInfo.InvariantCulture)));
+        }
+
+        Engine.Print(text.ToString());
+    }
+}

@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Lays out the road1 scene: a straight road of four lanes 3 m apart, the start line 700 m before
+/// the finish at z 0, the traffic car prefabs, GameManager, the car repository and upgrades, and
+/// GuiInGame with its screen objects grouped and hidden as the editor's scene had them.
+/// </summary>
+public static class Road1Scene
+{
+    /// <summary>
+    /// Each row: an object, then the name prefixes of GuiInGame's objects that sit under it, in
+    /// order, so a label goes under its button before the button moves.
+    /// </summary>
+    private static readonly string[][] Groups =
+    {
+        new[] { "WidgetYesNo", "WidgetYesNo" },
+        new[] { "FinishedWidget", "FinishedWidget" },
+        new[] { "WatchVideoWidget", "WatchVideoWidget" },
+        new[] { "MultiplayerFinishedWidget", "MultiplayerFinished" },
+        new[] { "MultiplayerReadyWidget", "MultiplayerReady" },
+        new[] { "OptionsWidget", "OptionsWidget" },
+        new[] { "DisconnectedWidget", "DisconnectedWidget" },
+        new[] { "Combo", "ComboLabel", "ComboStatus" },
+        new[] { "PlayButton", "PlayButtonLabel" },
+        new[] { "MusicButton", "MusicOffSprite" },
+        new[] { "Minimap", "MinimapUserCar", "MinimapOpponentCar" },
+        new[] { "OverMenu", "TopMenu", "BottomMenu", "PlayButton", "RestartButton", "GarageButton", "OptionsButton",
+            "MusicButton", "LeaderboardsButton", "AchievementsButton" },
+        new[] { "UnderMenu", "BrakeButton", "GasButton", "PauseButton", "HornButton", "Nitro", "Shift", "SpeedLabel",
+            "GearLabel", "ScoreLabel", "ScorePlusLabel", "Combo", "Minimap", "CountdownLabel", "WaitingForOpponentLabel" }
+    };
+
+    private static readonly float[] Lanes = { -4.5f, -1.5f, 1.5f, 4.5f };
+
+    public static void Build()
+    {
+        GuiInGame gui = SceneBuilder.Create<GuiInGame>("GuiInGame");
+        gui.FPS.AddComponent<UILabel>();
+        gui.FPS.AddComponent<HudFps>();
+
+        List<GameObject> objects = new List<GameObject>(Engine.SceneObjects);
+        foreach (string[] group in Groups)
+        {
+            Transform parent = SceneBuilder.Find(group[0]).transform;
+            foreach (GameObject go in objects)
+            {
+                if (go.transform.parent == gui.transform && go.transform != parent && StartsWithAny(go.name, group))
+                {
+                    go.transform.parent = parent;
+                }
+            }
+        }
+
+        SceneBuilder.Hide("WidgetYesNo", "FinishedWidget", "WatchVideoWidget", "MultiplayerFinishedWidget",
+            "MultiplayerReadyWidget", "OptionsWidget", "DisconnectedWidget", "OverMenu", "BrokenGlass", "StatusLabel",
+            "GuiBlocker", "MultiplayerFinishedUserStatusLabel");
+
+        GameManager manager = SceneBuilder.Create<GameManager>("GameManager");
+        manager.Stage1.position = new Vector3(Lanes[2], 0f, -700f);
+        manager.FinishLine.transform.position = Vector3.zero;
+        manager.LanePositions.AddRange(Lanes);
+        manager.TrafficCarPrefabs.Add(TrafficCar("Sedan", new Vector3(1.8f, 1.4f, 4.2f)));
+        manager.TrafficCarPrefabs.Add(TrafficCar("Van", new Vector3(2f, 2.2f, 5f)));
+        manager.TrafficCarPrefabs.Add(TrafficCar("Truck", new Vector3(2.2f, 3f, 8f)));
+
+        Cars.BuildRepository();
+        Cars.BuildUpgrades();
+    }
+
+    private static GameObject TrafficCar(string name, Vector3 size)
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<BoxCollider>().size = size;
+        go.AddComponent<MeshRenderer>();
+        Engine.MarkPrefab(go);
+        return go;
+    }
+
+    private static bool StartsWithAny(string name, string[] group)
+    {
+        for (int i = 1; i < group.Length; i++)
+        {
+            if (name.StartsWith(group[i]))
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+}

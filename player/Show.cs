@@ -1,0 +1,77 @@
+using System.Globalization;
+using UnityEngine;
+
+/// <summary>
+/// The `show` command: what the screen holds now. Each active label as `NAME: text`, each active
+/// widget with its colour and width, each open panel, and each car's position and speed.
+/// </summary>
+public static class Show
+{
+    public static void Print()
+    {
+        Engine.Print("scene: " + Application.loadedLevelName);
+        foreach (var go in Engine.SceneObjects)
+        {
+            if (!go || !go.activeInHierarchy)
+            {
+                continue;
+            }
+
+            var label = go.GetComponent<UILabel>();
+            var widget = go.GetComponent<UIWidget>();
+            var car = go.GetComponent<RoarCar>();
+            var entity = go.GetComponent<NetEntity>();
+            if (null != label)
+            {
+                var color = label.color == Color.white ? string.Empty : " " + Hex(label.color);
+                Engine.Print(go.name + ": " + label.text + color);
+            }
+            else if (null != widget)
+            {
+                var sprite = widget as UISprite;
+                var line = go.name + " " + Hex(widget.color) + " w=" + widget.width;
+                if (null != sprite && sprite.fillAmount < 1f)
+                {
+                    line += " fill=" + Number(sprite.fillAmount);
+                }
+                Engine.Print(line);
+            }
+            else if (SceneBuilder.Panels.Contains(go))
+            {
+                Engine.Print(go.name);
+            }
+
+            if (null != car)
+            {
+                Engine.Print(string.Format("car {0} x={1} z={2} kmh={3} gear={4} color={5}", go.name, Number(go.transform.position.x),
+                    Number(go.transform.position.z), Number(car.ForwardSpeedKmh), car.Gear, Hex(BodyColor(car))));
+            }
+            else if (null != entity && !entity.LocalPlayer)
+            {
+                Engine.Print(string.Format("opponent {0} x={1} z={2}", go.name, Number(go.transform.position.x), Number(go.transform.position.z)));
+            }
+            else if (go.name.StartsWith("Traffic") && null != GameManager.Instance)
+            {
+                Engine.Print(string.Format("traffic {0} x={1} z={2} kmh={3}", go.name, Number(go.transform.position.x),
+                    Number(go.transform.position.z), Number(GameManager.Instance.TrafficSpeedMs * 3.6f)));
+            }
+        }
+    }
+
+    private static Color BodyColor(RoarCar car)
+    {
+        var renderer = car.InGarageCar.activeSelf ? car.InGarageCarBodyRenderer : car.InGameCarBodyRenderer;
+        return renderer.materials[0].color;
+    }
+
+    private static string Number(float value)
+    {
+        return value.ToString("0.##", CultureInfo.InvariantCulture);
+    }
+
+    private static string Hex(Color color)
+    {
+        Color32 c = color;
+        return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", c.r, c.g, c.b, c.a);
+    }
+}
