@@ -50,12 +50,15 @@ public static class Cars
                     {
                         case UpgradeManager.EnUpgradeType.Speed:
                             pack.SpeedScore = score;
+                            pack.BaseSpeedMs = 35f + 3f * level;
                             break;
                         case UpgradeManager.EnUpgradeType.Handling:
                             pack.HandlingScore = score;
+                            pack.HandlingFactor = 1f + 0.2f * level;
                             break;
                         case UpgradeManager.EnUpgradeType.Braking:
                             pack.BrakingScore = score;
+                            pack.DeaccelerationBrakeMs = 15f + 3f * level;
                             break;
                         default:
                             pack.NitroScore = score;

@@ -70,16 +70,16 @@ public static class Program
                 break;
             case "press":
                 var target = FindActive(argument);
-                target.SendMessage("OnPress", true);
+                Press(target, true);
                 Frames(1);
-                target.SendMessage("OnPress", false);
+                Press(target, false);
                 Frames(1);
                 break;
             case "hold":
-                FindActive(argument).SendMessage("OnPress", true);
+                Press(FindActive(argument), true);
                 break;
             case "release":
-                FindActive(argument).SendMessage("OnPress", false);
+                Press(FindActive(argument), false);
                 break;
             case "key":
                 Input.SetKeyHeld(ParseKey(argument), true);
@@ -128,6 +128,14 @@ public static class Program
         {
             Engine.Frame();
         }
+    }
+
+    /// <summary>
+    /// NGUI sends OnPress during the next frame, after that frame's Start calls.
+    /// </summary>
+    private static void Press(GameObject target, bool pressed)
+    {
+        Engine.Post(() => target.SendMessage("OnPress", pressed));
     }
 
     private static KeyCode ParseKey(string name)

@@ -100,7 +100,7 @@ public static class SceneBuilder
             {
                 field.SetValue(target, Activator.CreateInstance(type));
             }
-            else if (null == value && type.IsClass && type.IsSerializable && type != typeof(string) && !type.IsArray && !typeof(Delegate).IsAssignableFrom(type))
+            else if (null == value && type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && type != typeof(string) && !type.IsArray && !typeof(Delegate).IsAssignableFrom(type))
             {
                 var instance = Activator.CreateInstance(type);
                 field.SetValue(target, instance);

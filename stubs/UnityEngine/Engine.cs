@@ -54,7 +54,8 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Runs action at the start of the next frame.
+        /// Runs action in the next frame, after its Start calls and before its updates, where
+        /// input and the services' answers arrive.
         /// </summary>
         public static void Post(Action action)
         {
@@ -87,6 +88,16 @@ namespace UnityEngine
 
         public static void Frame()
         {
+            Time.Advance();
+            Input.NextFrame();
+            foreach (MonoBehaviour b in Behaviours())
+            {
+                if (!b.mStarted && Runs(b))
+                {
+                    b.mStarted = true;
+                    Call(b, "Start");
+                }
+            }
             List<Action> posted = sPosted;
             sPosted = new List<Action>();
             foreach (Action a in posted)
@@ -98,16 +109,6 @@ namespace UnityEngine
                 catch (Exception e)
                 {
                     Report(e, a.Method.DeclaringType, a.Method.Name);
-                }
-            }
-            Time.Advance();
-            Input.NextFrame();
-            foreach (MonoBehaviour b in Behaviours())
-            {
-                if (!b.mStarted && Runs(b))
-                {
-                    b.mStarted = true;
-                    Call(b, "Start");
                 }
             }
             while (Time.NextFixedStep())
