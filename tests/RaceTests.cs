@@ -124,31 +124,23 @@ public class RaceTests
     }
 }
 
-[CollectionDefinition("RaceEngine", DisableParallelization = true)]
-public class RaceEngineCollection
-{
-}
-
 /// <summary>
 /// The race's rules, in this process on the engine stand-in: VehicleControl alone, and GameManager
 /// in the road1 scene with its traffic moved by hand.
 /// </summary>
-[Collection("RaceEngine")]
+[Collection("Engine")]
 public class RaceRuleTests
 {
     static RaceRuleTests()
     {
-        Environment.SetEnvironmentVariable("PLAYER_DATA", PlayerRun.NewDataDir());
+        EngineCollection.Frames(0);
         Engine.RegisterScene("empty", () => { });
         Engine.RegisterScene("road1", Road1Scene.Build);
     }
 
     private static void Run(float seconds)
     {
-        for (int i = 0; i < Math.Round(seconds / 0.02f); i++)
-        {
-            Engine.Frame();
-        }
+        EngineCollection.Frames((int)Math.Round(seconds / 0.02f));
     }
 
     private static VehicleControl NewCar(bool automatic)

@@ -40,13 +40,14 @@ public class StartTests
     }
 
     [Fact]
-    public void SettingsAreSavedEncodedAndMalformedValuesFallBackToDefaults()
+    public void SettingsAreSavedEncodedLoadedOnTheNextLaunchAndMalformedValuesFallBackToDefaults()
     {
         var data = PlayerRun.NewDataDir();
-        PlayerRun.Run(data, "press AcceptButton", "seconds 1");
+        PlayerRun.Run(data, "press AcceptButton", "seconds 1", "press AddMoneyButton", "press WidgetYesNoButtonYes", "frames 3");
         var prefs = Path.Combine(data, "playerprefs.txt");
         var lines = File.ReadAllLines(prefs);
-        Assert.DoesNotContain(lines, l => l.EndsWith("\t750") || l.EndsWith("\tG6"));
+        Assert.DoesNotContain(lines, l => l.EndsWith("\t1250") || l.EndsWith("\tG6"));
+        Assert.Contains("MoneyLabel: 1250", PlayerRun.Run(data, "seconds 1", "show"));
 
         File.WriteAllLines(prefs, lines.Select(l => l.StartsWith("s\t5\t") ? "s\t5\t%%not-encoded" : l));
         var output = PlayerRun.Run(data, "seconds 1", "show");
