@@ -114,12 +114,13 @@ public class RaceTests
     public void Job21TheFinishPaysTheMoneyThenShareAndQuitToTheGarage()
     {
         var output = Drive(Enumerable.Repeat("press MoneyLabel", 10).ToArray(), "tilt 0.3", "keydown UpArrow", "seconds 25", "show",
-            "press FinishedWidgetShareButton", "press FinishedWidgetQuitButton", "seconds 1", "show");
+            "press FinishedWidgetShareButton", "press FinishedWidgetLeaderboardsButton", "press FinishedWidgetQuitButton", "seconds 1", "show");
         Assert.Matches("FinishedWidgetFPSLabel: Average FPS is 50 in", output);
         var money = int.Parse(Values(output, "FinishedWidgetMoneyLabel").Single());
         Assert.True(money > 500, output);
         Assert.Matches("social: score \\S+ " + Values(output, "FinishedWidgetScoreLabel").Single(), output);
         Assert.Contains("share: ", output);
+        Assert.Contains("social: leaderboards", output);
         Assert.Contains("MoneyLabel: " + (750 + money), output);
     }
 }
