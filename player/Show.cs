@@ -3,7 +3,8 @@ using UnityEngine;
 
 /// <summary>
 /// The `show` command: what the screen holds now. Each active label as `NAME: text`, each active
-/// widget with its colour and width, each open panel, and each car's position and speed.
+/// widget with its colour and width (a minimap car with its place), each open panel, and each car's
+/// position and speed (the opponent's with its view id and colour).
 /// </summary>
 public static class Show
 {
@@ -34,6 +35,10 @@ public static class Show
                 {
                     line += " fill=" + Number(sprite.fillAmount);
                 }
+                if (go.name.StartsWith("Minimap") && go.name.EndsWith("Car"))
+                {
+                    line += " at=" + Number(go.transform.localPosition.x) + "," + Number(go.transform.localPosition.y);
+                }
                 Engine.Print(line);
             }
             else if (SceneBuilder.Panels.Contains(go))
@@ -48,7 +53,9 @@ public static class Show
             }
             else if (null != entity && !entity.LocalPlayer)
             {
-                Engine.Print(string.Format("opponent {0} x={1} z={2}", go.name, Number(go.transform.position.x), Number(go.transform.position.z)));
+                var remote = go.GetComponent<RemoteCar>();
+                Engine.Print(string.Format("opponent {0} view={1} x={2} z={3} color={4}", go.name, go.GetComponent<RtmView>().ViewId,
+                    Number(go.transform.position.x), Number(go.transform.position.z), Hex(remote.BodyRenderer.materials[remote.BodyRendererColorMaterialIndex].color)));
             }
             else if (go.name.StartsWith("Traffic") && null != GameManager.Instance)
             {

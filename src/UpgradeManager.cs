@@ -40,7 +40,8 @@ public class UpgradeManager : MonoBehaviour
     private static int GetLevel(CarUpgradePack pack)
     {
         int level;
-        if (int.TryParse(pack.name.Substring(pack.name.LastIndexOf('_') + 1), out level) && level >= 0)
+        int underscore = pack.name.LastIndexOf('_');
+        if (underscore > 0 && int.TryParse(pack.name.Substring(underscore + 1), out level) && level >= 0)
         {
             return level;
         }
@@ -54,6 +55,15 @@ public class UpgradeManager : MonoBehaviour
     private static string GetPrefix(CarUpgradePack pack)
     {
         return pack.name.Substring(0, pack.name.LastIndexOf('_') + 1);
+    }
+
+    /// <summary>
+    /// The pack's name up to its type, for instance "G6" for G6_Speed_1.
+    /// </summary>
+    private static string GetCarName(CarUpgradePack pack)
+    {
+        string prefix = GetPrefix(pack);
+        return prefix.Substring(0, Mathf.Max(prefix.LastIndexOf('_', prefix.Length - 2), 0));
     }
 
     private CarUpgradePack FindUpgrade(string upgradeName)
@@ -111,10 +121,7 @@ public class UpgradeManager : MonoBehaviour
     {
         foreach (CarUpgradePack pack in mUpgrades)
         {
-            string prefix = GetPrefix(pack);
-            // The part between the car's name and the level must be a single type, so car G6
-            // does not take the upgrades of a car named G6_X.
-            if (Registry.OwnedUpgrades.Contains(pack.name) && prefix.StartsWith(car.name + "_") && prefix.IndexOf('_', car.name.Length + 1) == prefix.Length - 1)
+            if (GetCarName(pack) == car.name && Registry.OwnedUpgrades.Contains(pack.name))
             {
                 pack.ApplyUpgrade(car);
             }

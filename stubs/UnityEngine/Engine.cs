@@ -10,7 +10,7 @@ using System.Reflection;
 namespace UnityEngine
 {
     /// <summary>
-    /// The frame loop. A frame: posted actions; time and input advance; Start; FixedUpdate and the
+    /// The frame loop. A frame: time and input advance; Start; posted actions; FixedUpdate and the
     /// physics overlaps per fixed step; Update; coroutines; LateUpdate; camera messages;
     /// end-of-frame coroutines; destroyed objects leave; a pending scene switch happens.
     /// </summary>
