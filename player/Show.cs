@@ -31,6 +31,10 @@ public static class Show
             {
                 var sprite = widget as UISprite;
                 var line = go.name + " " + Hex(widget.color) + " w=" + widget.width;
+                if (null != sprite && !string.IsNullOrEmpty(sprite.spriteName))
+                {
+                    line += " sprite=" + sprite.spriteName;
+                }
                 if (null != sprite && sprite.fillAmount < 1f)
                 {
                     line += " fill=" + Number(sprite.fillAmount);

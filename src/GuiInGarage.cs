@@ -1592,6 +1592,7 @@ public class GuiInGarage : MonoBehaviour
                 }
 
                 Registry.LicensePlate = license;
+                Registry.Save();
 
                 LicensePlateLabel.text = Registry.LicensePlate;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -125,6 +126,20 @@ public class GarageTests
     }
 
     [Fact]
+    public void FromFiveWinsTheKeyboardSavesTheTrimmedPlateOnTheCar()
+    {
+        var dir = PlayerRun.NewDataDir();
+        File.WriteAllLines(Path.Combine(dir, "playerprefs.txt"), new[]
+        {
+            "s\t" + Registry.KeyConsentAccepted + "\t" + EncoderDecoder.EncodeInt(1),
+            "s\t" + Registry.KeyMultiplayerWinCount + "\t" + EncoderDecoder.EncodeInt(5),
+        });
+        var s = Shows(Again(dir, "press LicensePlateButton", "type   SPEED KING 2000 XL  ", "show"))[0];
+        Assert.Contains("LicensePlateGarageLabel: SPEED KING 2000", s);
+        Assert.Contains("LicensePlateLabel: SPEED KING 2000", Again(dir, "show"));
+    }
+
+    [Fact]
     public void OptionsToggleAndCloseSavesThem()
     {
         var dir = PlayerRun.NewDataDir();
@@ -143,8 +158,12 @@ public class GarageTests
     public void TheIconSignsOutAndTheButtonsSignInFirst()
     {
         // Signed in on the first run; signed out, the first press signs in and the next one opens.
-        var output = First(PlayerRun.NewDataDir(), "press LeaderboardsButton", "press AchievementsButton", "press SignInOutSprite",
-            "press AchievementsButton", "press LeaderboardsButton").Split('\n');
+        var all = First(PlayerRun.NewDataDir(), "seconds 0.6", "show", "press LeaderboardsButton", "press AchievementsButton",
+            "press SignInOutSprite", "seconds 0.6", "show", "press AchievementsButton", "press LeaderboardsButton");
+        var s = Shows(all);
+        Assert.Contains(s[0], l => l.StartsWith("SignInOutSprite ") && l.EndsWith("sprite=SignOut"));
+        Assert.Contains(s[1], l => l.StartsWith("SignInOutSprite ") && l.EndsWith("sprite=SignIn"));
+        var output = all.Split('\n');
         Assert.Equal(2, output.Count(l => l == "social: leaderboards none"));
         Assert.Single(output, "social: achievements none");
     }
@@ -223,9 +242,9 @@ public class GarageTests
             "press PlayButton", "show", "key Escape", "press GameModeSinglePlayerButton", "show", "press PlayButton", "show", "frames 5");
         var s = Shows(output);
         Assert.Contains("WarningWidgetDescriptionLabel: In order to play online race, you must login to games services.", s[0]);
-        Assert.Contains("GameModeMultiplayerButton #00FF00FF w=100", s[0]);
+        Assert.Contains("GameModeMultiplayerButton #00FF00FF w=100 sprite=FlatBold", s[0]);
         Assert.DoesNotContain("WarningWidget", s[1]);
-        Assert.Contains("GameModeSinglePlayerButton #00FF00FF w=100", s[1]);
+        Assert.Contains("GameModeSinglePlayerButton #00FF00FF w=100 sprite=FlatBold", s[1]);
         Assert.Contains("GuiBlocker", s[2]);
         Assert.Contains(s[2], l => l.StartsWith("LoadingBar"));
         Assert.Contains("scene road1", output);

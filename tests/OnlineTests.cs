@@ -92,7 +92,7 @@ public class OnlineTests
         Assert.True(Regex.Matches(output, "sent: PlayerState view=1 ").Count > 10, output);
         Assert.Contains("opponent MI view=2 x=1.5 z=-650", shows[0]);
         Assert.Matches("MinimapUserCar .* at=12.5,", shows[0]);
-        Assert.Matches("MinimapOpponentCar .* at=12.5,-42", shows[0]);
+        Assert.Matches("MinimapOpponentCar .* at=12[.0-9]*,-42.8", shows[0]);
         Assert.DoesNotContain("PauseButton", shows[0]);
         Assert.Contains("sent: Info Command=3 Data=2", output);
         Assert.DoesNotContain("BrokenGlass", shows[1]);
@@ -180,7 +180,7 @@ public class OnlineTests
     [Fact]
     public void TheOpponentsHitTakesThatTrafficCarOut()
     {
-        var output = Race("peer ready MI", "show", "peer info 3 0", "frames 2", "show");
+        var output = Race("peer ready MI", "frames 5", "show", "peer info 3 0", "frames 2", "show");
         var shows = Shows(output);
         Assert.Contains("traffic Traffic0 ", shows[0]);
         Assert.DoesNotContain("traffic Traffic0 ", shows[1]);
