@@ -295,7 +295,7 @@ public class GameManager : MonoBehaviour
 
         SecondsToStart = 3;
         RaceState = EnRaceState.Starting;
-        while (false)
+        while (GameMode == EnGameMode.Multi && !(NetworkUtils.OpponentIsReady && mTraffic.Count > 0))
         {
             yield return null;
         }
@@ -521,7 +521,7 @@ public class GameManager : MonoBehaviour
         if (multi && mReachedFinish)
         {
             float opponentTime = NetworkUtils.OpponentFinishedAtTime;
-            mWinner = EnWinner.User;
+            mWinner = opponentTime > 0f && opponentTime < FinishTime - StartTime ? EnWinner.Opponent : EnWinner.User;
         }
 
         SessionOvertakeMoney = Score / ScorePerMoney;
