@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -60,18 +59,7 @@ public static class GarageScene
         gui.FPS.AddComponent<UILabel>();
         gui.FPS.AddComponent<HudFps>();
 
-        List<GameObject> objects = new List<GameObject>(Engine.SceneObjects);
-        foreach (string[] group in Groups)
-        {
-            Transform parent = SceneBuilder.Find(group[0]).transform;
-            foreach (GameObject go in objects)
-            {
-                if (go.transform.parent == gui.transform && go.transform != parent && StartsWithAny(go.name, group))
-                {
-                    go.transform.parent = parent;
-                }
-            }
-        }
+        SceneBuilder.Group(gui.transform, Groups);
 
         SceneBuilder.Hide("WidgetYesNo", "WarningWidget", "QuitWidget", "RateWidgetNon", "OptionsWidget",
             "SavedGamesWidget", "SaveConfirmationWidget", "ColorWidget", "RateButtonNon", "GameModeMenu",
@@ -81,18 +69,5 @@ public static class GarageScene
         new GameObject("GarageManager").AddComponent<GarageManager>();
         Cars.BuildRepository();
         Cars.BuildUpgrades();
-    }
-
-    private static bool StartsWithAny(string name, string[] group)
-    {
-        for (int i = 1; i < group.Length; i++)
-        {
-            if (name.StartsWith(group[i]))
-            {
-                return true;
-            }
-        }
-
-        return false;
     }
 }

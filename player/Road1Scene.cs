@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,18 +38,7 @@ public static class Road1Scene
         gui.FPS.AddComponent<UILabel>();
         gui.FPS.AddComponent<HudFps>();
 
-        List<GameObject> objects = new List<GameObject>(Engine.SceneObjects);
-        foreach (string[] group in Groups)
-        {
-            Transform parent = SceneBuilder.Find(group[0]).transform;
-            foreach (GameObject go in objects)
-            {
-                if (go.transform.parent == gui.transform && go.transform != parent && StartsWithAny(go.name, group))
-                {
-                    go.transform.parent = parent;
-                }
-            }
-        }
+        SceneBuilder.Group(gui.transform, Groups);
 
         SceneBuilder.Hide("WidgetYesNo", "FinishedWidget", "WatchVideoWidget", "MultiplayerFinishedWidget",
             "MultiplayerReadyWidget", "OptionsWidget", "DisconnectedWidget", "OverMenu", "BrokenGlass", "StatusLabel",
@@ -75,18 +63,5 @@ public static class Road1Scene
         go.AddComponent<MeshRenderer>();
         Engine.MarkPrefab(go);
         return go;
-    }
-
-    private static bool StartsWithAny(string name, string[] group)
-    {
-        for (int i = 1; i < group.Length; i++)
-        {
-            if (name.StartsWith(group[i]))
-            {
-                return true;
-            }
-        }
-
-        return false;
     }
 }

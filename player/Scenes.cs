@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -105,6 +106,27 @@ public static class SceneBuilder
                 var instance = Activator.CreateInstance(type);
                 field.SetValue(target, instance);
                 FillObject(instance, parent, depth + 1);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Puts the script's placeholders under their dialogs and buttons, as the editor's scene had
+    /// them. Each row: an object, then the name prefixes of the placeholders that sit under it;
+    /// the rows run in order, so a label goes under its button before the button moves.
+    /// </summary>
+    public static void Group(Transform script, string[][] groups)
+    {
+        var objects = new List<GameObject>(Engine.SceneObjects);
+        foreach (var group in groups)
+        {
+            var parent = Find(group[0]).transform;
+            foreach (var go in objects)
+            {
+                if (go.transform.parent == script && go.transform != parent && group.Skip(1).Any(prefix => go.name.StartsWith(prefix)))
+                {
+                    go.transform.parent = parent;
+                }
             }
         }
     }
