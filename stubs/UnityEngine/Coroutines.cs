@@ -70,7 +70,7 @@ namespace UnityEngine
 
     public static partial class Engine
     {
-        private static readonly List<Coroutine> sCoroutines = new List<Coroutine>();
+        private static readonly List<Coroutine> mCoroutines = new List<Coroutine>();
 
         /// <summary>
         /// Refused (logged, null) on an inactive object, as Unity does.
@@ -83,14 +83,14 @@ namespace UnityEngine
                 return null;
             }
             var c = new Coroutine(owner, routine);
-            sCoroutines.Add(c);
+            mCoroutines.Add(c);
             Step(c);
             return c;
         }
 
         internal static void StopCoroutines(Predicate<Coroutine> match)
         {
-            sCoroutines.FindAll(match).ForEach(c => c.mDone = true);
+            mCoroutines.FindAll(match).ForEach(c => c.mDone = true);
         }
 
         /// <summary>
@@ -107,17 +107,17 @@ namespace UnityEngine
         /// </summary>
         private static void RunCoroutines(bool endOfFrame)
         {
-            foreach (Coroutine c in sCoroutines.ToArray())
+            foreach (Coroutine c in mCoroutines.ToArray())
             {
                 bool ready = endOfFrame ? c.mEndOfFrame : !c.mEndOfFrame && Time.frameCount > c.mFrame
-                    && (null == c.mWaitFor || c.mWaitFor.mDone) && Time.sTime >= c.mUntil && Time.sUnscaledTime >= c.mRealUntil;
+                    && (null == c.mWaitFor || c.mWaitFor.mDone) && Time.mTime >= c.mUntil && Time.mUnscaledTime >= c.mRealUntil;
                 if (ready && !c.mDone)
                 {
                     c.mEndOfFrame = false;
                     Step(c);
                 }
             }
-            sCoroutines.RemoveAll(c => c.mDone);
+            mCoroutines.RemoveAll(c => c.mDone);
         }
 
         /// <summary>
@@ -154,8 +154,8 @@ namespace UnityEngine
                 yielded = c.mOwner.StartCoroutine(nested);
             }
             c.mFrame = Time.frameCount;
-            c.mUntil = yielded is WaitForSeconds w ? Time.sTime + w.mSeconds - 1e-5 : 0;
-            c.mRealUntil = yielded is WaitForSecondsRealtime r ? Time.sUnscaledTime + r.mSeconds - 1e-5 : 0;
+            c.mUntil = yielded is WaitForSeconds w ? Time.mTime + w.mSeconds - 1e-5 : 0;
+            c.mRealUntil = yielded is WaitForSecondsRealtime r ? Time.mUnscaledTime + r.mSeconds - 1e-5 : 0;
             c.mEndOfFrame = yielded is WaitForEndOfFrame;
             c.mWaitFor = yielded as Coroutine;
             if (null != c.mWaitFor)

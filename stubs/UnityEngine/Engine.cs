@@ -16,14 +16,14 @@ namespace UnityEngine
     /// </summary>
     public static partial class Engine
     {
-        private static readonly Dictionary<string, Action> sScenes = new Dictionary<string, Action>();
-        private static readonly Dictionary<(Type, string), MethodInfo> sMethods = new Dictionary<(Type, string), MethodInfo>();
-        private static readonly List<(Object, double)> sDelayed = new List<(Object, double)>();
-        private static readonly List<Object> sDoomed = new List<Object>();
-        private static List<Action> sPosted = new List<Action>();
-        private static bool sBuilding;
-        private static string sNextScene;
-        private static AsyncOperation sNextOperation;
+        private static readonly Dictionary<string, Action> mScenes = new Dictionary<string, Action>();
+        private static readonly Dictionary<(Type, string), MethodInfo> mMethods = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly List<(Object, double)> mDelayed = new List<(Object, double)>();
+        private static readonly List<Object> mDoomed = new List<Object>();
+        private static List<Action> mPosted = new List<Action>();
+        private static bool mBuilding;
+        private static string mNextScene;
+        private static AsyncOperation mNextOperation;
 
         public static TextWriter Output = Console.Out;
 
@@ -44,7 +44,7 @@ namespace UnityEngine
 
         public static void RegisterScene(string name, Action build)
         {
-            sScenes[name] = build;
+            mScenes[name] = build;
         }
 
         public static void LoadFirstScene(string name)
@@ -59,7 +59,7 @@ namespace UnityEngine
         /// </summary>
         public static void Post(Action action)
         {
-            sPosted.Add(action);
+            mPosted.Add(action);
         }
 
         public static void ApplicationPause(bool paused)
@@ -98,8 +98,8 @@ namespace UnityEngine
                     Call(b, "Start");
                 }
             }
-            List<Action> posted = sPosted;
-            sPosted = new List<Action>();
+            List<Action> posted = mPosted;
+            mPosted = new List<Action>();
             foreach (Action a in posted)
             {
                 try
@@ -137,12 +137,12 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(true);
-            sDoomed.AddRange(sDelayed.FindAll(d => Time.sTime >= d.Item2 - 1e-5).ConvertAll(d => d.Item1));
-            sDelayed.RemoveAll(d => Time.sTime >= d.Item2 - 1e-5);
-            while (sDoomed.Count > 0)
+            mDoomed.AddRange(mDelayed.FindAll(d => Time.mTime >= d.Item2 - 1e-5).ConvertAll(d => d.Item1));
+            mDelayed.RemoveAll(d => Time.mTime >= d.Item2 - 1e-5);
+            while (mDoomed.Count > 0)
             {
-                Object o = sDoomed[0];
-                sDoomed.RemoveAt(0);
+                Object o = mDoomed[0];
+                mDoomed.RemoveAt(0);
                 Kill(o);
             }
             SwitchScene();
@@ -155,10 +155,10 @@ namespace UnityEngine
         internal static AsyncOperation RequestScene(string name, bool async)
         {
             var operation = new AsyncOperation();
-            if (sScenes.ContainsKey(name))
+            if (mScenes.ContainsKey(name))
             {
-                sNextScene = name;
-                sNextOperation = async ? operation : null;
+                mNextScene = name;
+                mNextOperation = async ? operation : null;
             }
             else
             {
@@ -169,19 +169,19 @@ namespace UnityEngine
 
         private static void SwitchScene()
         {
-            if (null == sNextScene)
+            if (null == mNextScene)
             {
                 return;
             }
-            AsyncOperation operation = sNextOperation;
+            AsyncOperation operation = mNextOperation;
             if (null != operation && operation.mSteps < 3)
             {
                 operation.mSteps++;
                 return;
             }
-            string name = sNextScene;
-            sNextScene = null;
-            sNextOperation = null;
+            string name = mNextScene;
+            mNextScene = null;
+            mNextOperation = null;
             foreach (GameObject go in SceneObjects.ToArray())
             {
                 if (null == go.transform.parent && !go.mKeep)
@@ -203,16 +203,16 @@ namespace UnityEngine
         private static void Build(string name)
         {
             SceneName = name;
-            sBuilding = true;
+            mBuilding = true;
             try
             {
-                sScenes[name]();
+                mScenes[name]();
             }
             catch (Exception e)
             {
-                Report(e, sScenes[name].Method.DeclaringType, sScenes[name].Method.Name);
+                Report(e, mScenes[name].Method.DeclaringType, mScenes[name].Method.Name);
             }
-            sBuilding = false;
+            mBuilding = false;
             foreach (GameObject go in SceneObjects.ToArray())
             {
                 AwakeTree(go);
@@ -228,11 +228,11 @@ namespace UnityEngine
             }
             if (t > 0)
             {
-                sDelayed.Add((obj, Time.sTime + t));
+                mDelayed.Add((obj, Time.mTime + t));
             }
             else
             {
-                sDoomed.Add(obj);
+                mDoomed.Add(obj);
             }
         }
 
@@ -301,7 +301,7 @@ namespace UnityEngine
         /// </summary>
         internal static void AwakeTree(GameObject go)
         {
-            if (!sBuilding && go.IsLive)
+            if (!mBuilding && go.IsLive)
             {
                 foreach (Component c in go.mComponents.ToArray())
                 {
@@ -319,7 +319,7 @@ namespace UnityEngine
 
         internal static void Awaken(MonoBehaviour b)
         {
-            if (!sBuilding && !b.mAwoken && b.gameObject.IsLive)
+            if (!mBuilding && !b.mAwoken && b.gameObject.IsLive)
             {
                 b.mAwoken = true;
                 Call(b, "Awake");
@@ -333,14 +333,14 @@ namespace UnityEngine
         internal static void Call(MonoBehaviour b, string name, params object[] args)
         {
             Type type = b.GetType();
-            if (!sMethods.TryGetValue((type, name), out MethodInfo method))
+            if (!mMethods.TryGetValue((type, name), out MethodInfo method))
             {
                 for (Type t = type; null == method && typeof(MonoBehaviour) != t; t = t.BaseType)
                 {
                     method = Array.Find(t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly),
                         m => m.Name == name && m.GetParameters().Length <= 1);
                 }
-                sMethods[(type, name)] = method;
+                mMethods[(type, name)] = method;
             }
             if (null == method)
             {

@@ -18,9 +18,9 @@ namespace UnityEngine
     /// </summary>
     public static class Input
     {
-        private static readonly HashSet<KeyCode> sWanted = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> sHeld = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> sHeldBefore = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> mWanted = new HashSet<KeyCode>();
+        private static HashSet<KeyCode> mHeld = new HashSet<KeyCode>();
+        private static HashSet<KeyCode> mHeldBefore = new HashSet<KeyCode>();
 
         public static Vector3 acceleration { get; set; }
 
@@ -28,33 +28,33 @@ namespace UnityEngine
         {
             if (held)
             {
-                sWanted.Add(key);
+                mWanted.Add(key);
             }
             else
             {
-                sWanted.Remove(key);
+                mWanted.Remove(key);
             }
         }
 
         public static bool GetKey(KeyCode key)
         {
-            return sHeld.Contains(key);
+            return mHeld.Contains(key);
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return sHeld.Contains(key) && !sHeldBefore.Contains(key);
+            return mHeld.Contains(key) && !mHeldBefore.Contains(key);
         }
 
         public static bool GetKeyUp(KeyCode key)
         {
-            return !sHeld.Contains(key) && sHeldBefore.Contains(key);
+            return !mHeld.Contains(key) && mHeldBefore.Contains(key);
         }
 
         internal static void NextFrame()
         {
-            sHeldBefore = sHeld;
-            sHeld = new HashSet<KeyCode>(sWanted);
+            mHeldBefore = mHeld;
+            mHeld = new HashSet<KeyCode>(mWanted);
         }
     }
 }

@@ -429,15 +429,15 @@ namespace UnityEngine
     /// </summary>
     public static class Random
     {
-        private static readonly System.Random sRandom = new System.Random(20240601);
+        private static readonly System.Random mRandom = new System.Random(20240601);
 
-        public static float value => (float)sRandom.NextDouble();
+        public static float value => (float)mRandom.NextDouble();
 
         public static float Range(float min, float max) => min + value * (max - min);
 
         /// <summary>
         /// max is exclusive.
         /// </summary>
-        public static int Range(int min, int max) => max > min ? sRandom.Next(min, max) : min;
+        public static int Range(int min, int max) => max > min ? mRandom.Next(min, max) : min;
     }
 }

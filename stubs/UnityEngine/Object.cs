@@ -14,10 +14,10 @@ namespace UnityEngine
     /// </summary>
     public class Object
     {
-        private static int sLastId;
-        private static readonly Dictionary<Type, List<FieldInfo>> sFields = new Dictionary<Type, List<FieldInfo>>();
+        private static int mLastId;
+        private static readonly Dictionary<Type, List<FieldInfo>> mFields = new Dictionary<Type, List<FieldInfo>>();
 
-        internal readonly int mId = ++sLastId;
+        internal readonly int mId = ++mLastId;
         internal bool mDestroyed;
 
         public virtual string name { get; set; }
@@ -216,7 +216,7 @@ namespace UnityEngine
         /// </summary>
         private static List<FieldInfo> Fields(Type type)
         {
-            if (!sFields.TryGetValue(type, out List<FieldInfo> fields))
+            if (!mFields.TryGetValue(type, out List<FieldInfo> fields))
             {
                 fields = new List<FieldInfo>();
                 for (Type t = type; typeof(Object) != t && typeof(object) != t; t = t.BaseType)
@@ -229,7 +229,7 @@ namespace UnityEngine
                         }
                     }
                 }
-                sFields[type] = fields;
+                mFields[type] = fields;
             }
             return fields;
         }

@@ -32,7 +32,7 @@ namespace UnityEngine
     /// </summary>
     public class TouchScreenKeyboard
     {
-        private static readonly List<TouchScreenKeyboard> sOpen = new List<TouchScreenKeyboard>();
+        private static readonly List<TouchScreenKeyboard> mOpen = new List<TouchScreenKeyboard>();
 
         public string text { get; set; }
 
@@ -41,7 +41,7 @@ namespace UnityEngine
         public static TouchScreenKeyboard Open(string text)
         {
             var keyboard = new TouchScreenKeyboard { text = text };
-            sOpen.Add(keyboard);
+            mOpen.Add(keyboard);
             return keyboard;
         }
 
@@ -51,12 +51,12 @@ namespace UnityEngine
         /// </summary>
         public static bool FinishOpen(string text)
         {
-            if (0 == sOpen.Count)
+            if (0 == mOpen.Count)
             {
                 return false;
             }
-            TouchScreenKeyboard keyboard = sOpen[sOpen.Count - 1];
-            sOpen.Remove(keyboard);
+            TouchScreenKeyboard keyboard = mOpen[mOpen.Count - 1];
+            mOpen.Remove(keyboard);
             keyboard.text = text;
             keyboard.done = true;
             return true;

@@ -74,7 +74,7 @@ namespace UnityEngine
 
     public static partial class Engine
     {
-        private static HashSet<long> sContacts = new HashSet<long>();
+        private static HashSet<long> mContacts = new HashSet<long>();
 
         /// <summary>
         /// Enabled box colliders on live objects of different root hierarchies that overlap: on
@@ -111,7 +111,7 @@ namespace UnityEngine
                     }
                     long key = (long)Math.Min(a.mId, b.mId) << 32 | (uint)Math.Max(a.mId, b.mId);
                     contacts.Add(key);
-                    bool stay = sContacts.Contains(key);
+                    bool stay = mContacts.Contains(key);
                     if (a.isTrigger || b.isTrigger)
                     {
                         if (!stay)
@@ -128,7 +128,7 @@ namespace UnityEngine
                     }
                 }
             }
-            sContacts = contacts;
+            mContacts = contacts;
         }
 
         private static void Touch(Collider self, string message, object argument)

@@ -14,7 +14,7 @@ namespace UnityEngine
     /// </summary>
     public static class PlayerPrefs
     {
-        private static Dictionary<string, object> sValues;
+        private static Dictionary<string, object> mValues;
 
         private static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.txt");
 
@@ -22,9 +22,9 @@ namespace UnityEngine
         {
             get
             {
-                if (null == sValues)
+                if (null == mValues)
                 {
-                    sValues = new Dictionary<string, object>();
+                    mValues = new Dictionary<string, object>();
                     foreach (string line in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
                     {
                         string[] parts = line.Split('\t');
@@ -33,11 +33,11 @@ namespace UnityEngine
                             continue;
                         }
                         string value = Unescape(parts[2]);
-                        sValues[Unescape(parts[1])] = "i" == parts[0] ? int.Parse(value, CultureInfo.InvariantCulture)
+                        mValues[Unescape(parts[1])] = "i" == parts[0] ? int.Parse(value, CultureInfo.InvariantCulture)
                             : "f" == parts[0] ? float.Parse(value, CultureInfo.InvariantCulture) : (object)value;
                     }
                 }
-                return sValues;
+                return mValues;
             }
         }
 

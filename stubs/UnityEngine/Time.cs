@@ -9,22 +9,22 @@ namespace UnityEngine
     public static class Time
     {
         private const double Step = 0.02;
-        internal static double sTime;
-        internal static double sUnscaledTime;
-        private static double sFixedTime;
-        private static bool sInFixedStep;
+        internal static double mTime;
+        internal static double mUnscaledTime;
+        private static double mFixedTime;
+        private static bool mInFixedStep;
 
-        public static float time => (float)sTime;
+        public static float time => (float)mTime;
 
-        public static float deltaTime => sInFixedStep ? fixedDeltaTime : (float)(Step * timeScale);
+        public static float deltaTime => mInFixedStep ? fixedDeltaTime : (float)(Step * timeScale);
 
         public static float fixedDeltaTime => (float)Step;
 
-        public static float unscaledTime => (float)sUnscaledTime;
+        public static float unscaledTime => (float)mUnscaledTime;
 
         public static float unscaledDeltaTime => (float)Step;
 
-        public static float realtimeSinceStartup => (float)sUnscaledTime;
+        public static float realtimeSinceStartup => (float)mUnscaledTime;
 
         public static float timeScale { get; set; } = 1;
 
@@ -33,8 +33,8 @@ namespace UnityEngine
         internal static void Advance()
         {
             frameCount++;
-            sTime += Step * timeScale;
-            sUnscaledTime += Step;
+            mTime += Step * timeScale;
+            mUnscaledTime += Step;
         }
 
         /// <summary>
@@ -42,12 +42,12 @@ namespace UnityEngine
         /// </summary>
         internal static bool NextFixedStep()
         {
-            sInFixedStep = sFixedTime + Step <= sTime + 1e-9;
-            if (sInFixedStep)
+            mInFixedStep = mFixedTime + Step <= mTime + 1e-9;
+            if (mInFixedStep)
             {
-                sFixedTime += Step;
+                mFixedTime += Step;
             }
-            return sInFixedStep;
+            return mInFixedStep;
         }
     }
 }
