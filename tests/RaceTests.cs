@@ -316,6 +316,30 @@ public class RaceRuleTests
     }
 
     [Fact]
+    public void ACrashEndsTheRaceWhenTheVideoIsCancelledOrEndsUnrewarded()
+    {
+        foreach (var button in new[] { "WatchVideoWidgetCancelButton", "WatchVideoWidgetWatchButton" })
+        {
+            var race = NewRace();
+            AdmobHandler.NextVideoUnrewarded = true;
+            var user = race.UserCar.transform.position;
+            Engine.SceneObjects.First(g => g.name == "Traffic0").transform.position = new Vector3(user.x, 0f, user.z + 1f);
+            Run(0.1f);
+            Assert.Equal(0f, Time.timeScale);
+            Assert.Equal(GameManager.EnRaceState.Running, race.RaceState);
+
+            SceneBuilder.Find(button).SendMessage("OnPress", true);
+            Run(1.5f);
+            Assert.Equal(GameManager.EnRaceState.Finished, race.RaceState);
+            Assert.Equal(1f, Time.timeScale);
+            Assert.Equal(0, race.SessionFinishedMoney);
+        }
+
+        AdmobHandler.NextVideoUnrewarded = false;
+        Engine.LoadFirstScene("empty");
+    }
+
+    [Fact]
     public void VariantsCarryTheTrackAndRefuseOtherProtocols()
     {
         foreach (var track in new[] { "road1", "s", "t1" })
