@@ -131,8 +131,8 @@ public class GarageTests
         var dir = PlayerRun.NewDataDir();
         File.WriteAllLines(Path.Combine(dir, "playerprefs.txt"), new[]
         {
-            "s\t" + Registry.KeyConsentAccepted + "\t" + EncoderDecoder.EncodeInt(1),
-            "s\t" + Registry.KeyMultiplayerWinCount + "\t" + EncoderDecoder.EncodeInt(5),
+            Registry.KeyConsentAccepted + "\t" + EncoderDecoder.EncodeInt(1),
+            Registry.KeyMultiplayerWinCount + "\t" + EncoderDecoder.EncodeInt(5),
         });
         var s = Shows(Again(dir, "press LicensePlateButton", "type   SPEED KING 2000 XL  ", "show"))[0];
         Assert.Contains("LicensePlateGarageLabel: SPEED KING 2000", s);

@@ -49,7 +49,7 @@ public class StartTests
         Assert.DoesNotContain(lines, l => l.EndsWith("\t1250") || l.EndsWith("\tG6"));
         Assert.Contains("MoneyLabel: 1250", PlayerRun.Run(data, "seconds 1", "show"));
 
-        File.WriteAllLines(prefs, lines.Select(l => l.StartsWith("s\t5\t") ? "s\t5\t%%not-encoded" : l));
+        File.WriteAllLines(prefs, lines.Select(l => l.StartsWith("5\t") ? "5\t%%not-encoded" : l));
         var output = PlayerRun.Run(data, "seconds 1", "show");
         Assert.DoesNotContain("\nDialog\n", output);
         Assert.Contains("MoneyLabel: 750", output);

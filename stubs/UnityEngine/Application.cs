@@ -56,20 +56,5 @@ namespace UnityEngine
         {
             Engine.Print("log: " + message);
         }
-
-        public static void LogWarning(object message)
-        {
-            Log(message);
-        }
-
-        public static void LogError(object message)
-        {
-            Log(message);
-        }
-
-        public static void LogException(Exception exception)
-        {
-            Log(exception.GetType().Name + ": " + exception.Message);
-        }
     }
 }

@@ -84,8 +84,6 @@ namespace UnityEngine
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
 
-        public static Vector3 ClampMagnitude(Vector3 v, float maxLength) => v.magnitude > maxLength ? v.normalized * maxLength : v;
-
         public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
         {
             Vector3 d = target - current;
@@ -308,11 +306,6 @@ namespace UnityEngine
             return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            return MultiplyPoint3x4(p) / (m30 * p.x + m31 * p.y + m32 * p.z + m33);
-        }
-
         public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
         {
             float[] x = a.ToArray();
@@ -338,8 +331,6 @@ namespace UnityEngine
     public static class Mathf
     {
         public const float PI = (float)Math.PI;
-        public const float Deg2Rad = PI / 180;
-        public const float Rad2Deg = 180 / PI;
         public const float Epsilon = float.Epsilon;
         public const float Infinity = float.PositiveInfinity;
 
@@ -363,8 +354,6 @@ namespace UnityEngine
 
         public static float Lerp(float a, float b, float t) => a + (b - a) * Clamp01(t);
 
-        public static float LerpUnclamped(float a, float b, float t) => a + (b - a) * t;
-
         public static float InverseLerp(float a, float b, float value) => a != b ? Clamp01((value - a) / (b - a)) : 0;
 
         public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
@@ -383,17 +372,7 @@ namespace UnityEngine
 
         public static float Round(float f) => (float)Math.Round(f);
 
-        public static int RoundToInt(float f) => (int)Math.Round(f);
-
-        public static int FloorToInt(float f) => (int)Math.Floor(f);
-
-        public static int CeilToInt(float f) => (int)Math.Ceiling(f);
-
-        public static bool Approximately(float a, float b) => Abs(b - a) < Max(1e-6f * Max(Abs(a), Abs(b)), Epsilon * 8);
-
         public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
-
-        public static float PingPong(float t, float length) => length - Abs(Repeat(t, length * 2) - length);
 
         public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
         {

@@ -90,10 +90,5 @@ namespace UnityEngine
         {
             Engine.StopCoroutines(c => c.mRoutine == routine);
         }
-
-        public void StopAllCoroutines()
-        {
-            Engine.StopCoroutines(c => ReferenceEquals(c.mOwner, this));
-        }
     }
 }

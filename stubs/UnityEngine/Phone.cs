@@ -11,8 +11,6 @@ namespace UnityEngine
         public static int width => 1280;
 
         public static int height => 720;
-
-        public static float dpi => 320;
     }
 
     public static class ScreenCapture

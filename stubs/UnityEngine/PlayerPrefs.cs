@@ -1,8 +1,7 @@
-// Stand-in for Unity's PlayerPrefs, written for this project: typed values kept in
-// playerprefs.txt in Application.persistentDataPath, one "type<TAB>key<TAB>value" a line with
-// backslash, tab and line breaks escaped.
+// Stand-in for Unity's PlayerPrefs, written for this project: the strings the game saves, kept in
+// playerprefs.txt in Application.persistentDataPath, one "key<TAB>value" a line with backslash,
+// tab and line breaks escaped.
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -14,27 +13,21 @@ namespace UnityEngine
     /// </summary>
     public static class PlayerPrefs
     {
-        private static Dictionary<string, object> mValues;
+        private static Dictionary<string, string> mValues;
 
         private static string FilePath => Path.Combine(Application.persistentDataPath, "playerprefs.txt");
 
-        private static Dictionary<string, object> Values
+        private static Dictionary<string, string> Values
         {
             get
             {
                 if (null == mValues)
                 {
-                    mValues = new Dictionary<string, object>();
+                    mValues = new Dictionary<string, string>();
                     foreach (string line in File.Exists(FilePath) ? File.ReadAllLines(FilePath) : new string[0])
                     {
                         string[] parts = line.Split('\t');
-                        if (parts.Length < 3)
-                        {
-                            continue;
-                        }
-                        string value = Unescape(parts[2]);
-                        mValues[Unescape(parts[1])] = "i" == parts[0] ? int.Parse(value, CultureInfo.InvariantCulture)
-                            : "f" == parts[0] ? float.Parse(value, CultureInfo.InvariantCulture) : (object)value;
+                        mValues[Unescape(parts[0])] = Unescape(parts[1]);
                     }
                 }
                 return mValues;
@@ -43,35 +36,14 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Values[key] = value;
 
-        public static void SetInt(string key, int value) => Values[key] = value;
-
-        public static void SetFloat(string key, float value) => Values[key] = value;
-
         public static string GetString(string key, string defaultValue = "")
         {
-            return Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
+            return Values.TryGetValue(key, out string value) ? value : defaultValue;
         }
-
-        public static int GetInt(string key, int defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        }
-
-        public static float GetFloat(string key, float defaultValue = 0)
-        {
-            return Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        }
-
-        public static bool HasKey(string key) => Values.ContainsKey(key);
-
-        public static void DeleteKey(string key) => Values.Remove(key);
-
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {
-            File.WriteAllLines(FilePath, Values.Select(kv => (kv.Value is int ? "i" : kv.Value is float ? "f" : "s") + "\t" + Escape(kv.Key)
-                + "\t" + Escape(System.Convert.ToString(kv.Value, CultureInfo.InvariantCulture))));
+            File.WriteAllLines(FilePath, Values.Select(kv => Escape(kv.Key) + "\t" + Escape(kv.Value)));
         }
 
         private static string Escape(string s)

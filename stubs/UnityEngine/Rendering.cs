@@ -40,10 +40,6 @@ namespace UnityEngine
 
         public static Color yellow => new Color(1, 0.92f, 0.016f);
 
-        public static Color cyan => new Color(0, 1, 1);
-
-        public static Color magenta => new Color(1, 0, 1);
-
         public static Color clear => new Color(0, 0, 0, 0);
 
         public static Color Lerp(Color x, Color y, float t)
@@ -152,8 +148,6 @@ namespace UnityEngine
     {
         public Vector3[] vertices = new Vector3[0];
 
-        public int vertexCount => vertices.Length;
-
         /// <summary>
         /// The vertices of every instance's mesh, moved by its matrix, one after another.
         /// </summary>
@@ -224,7 +218,6 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public int cullingMask = -1;
         private Matrix4x4? mProjection;
-        private Matrix4x4? mWorldToCamera;
 
         /// <summary>
         /// The first enabled camera on an active object.
@@ -246,21 +239,16 @@ namespace UnityEngine
             set => mProjection = value;
         }
 
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get => mWorldToCamera ?? Matrix4x4.Scale(new Vector3(1, 1, -1)) * Matrix4x4.TRS(Vector3.zero, Quaternion.Inverse(transform.rotation), Vector3.one)
-                * Matrix4x4.TRS(-transform.position, Quaternion.identity, Vector3.one);
-            set => mWorldToCamera = value;
-        }
-
         public void ResetProjectionMatrix()
         {
             mProjection = null;
         }
 
+        /// <summary>
+        /// The view matrix always follows the transform here, so there is nothing to reset.
+        /// </summary>
         public void ResetWorldToCameraMatrix()
         {
-            mWorldToCamera = null;
         }
     }
 

@@ -10,8 +10,6 @@ namespace UnityEngine
         internal int mSteps;
 
         public float progress => new[] { 0f, 0.3f, 0.6f, 0.9f, 1f }[mSteps];
-
-        public bool isDone => mSteps > 3;
     }
 }
 

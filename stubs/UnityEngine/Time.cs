@@ -22,10 +22,6 @@ namespace UnityEngine
 
         public static float unscaledTime => (float)mUnscaledTime;
 
-        public static float unscaledDeltaTime => (float)Step;
-
-        public static float realtimeSinceStartup => (float)mUnscaledTime;
-
         public static float timeScale { get; set; } = 1;
 
         public static int frameCount { get; private set; }

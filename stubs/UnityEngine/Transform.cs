@@ -59,8 +59,6 @@ namespace UnityEngine
 
         public Transform root => null == mParent ? this : mParent.root;
 
-        public int childCount => mChildren.Count;
-
         public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 right => rotation * Vector3.right;
