@@ -24,7 +24,9 @@ public static class Program
         Engine.RegisterScene("road1", Road1Scene.Build);
         GooglePlayGames.Peer.MessageSent += PrintSent;
 
+        // As on a phone, the first frame has run before the player can look or touch.
         Engine.LoadFirstScene("consent");
+        Engine.Frame();
 
         string line;
         while (!Engine.QuitRequested && null != (line = Console.ReadLine()))
