@@ -63,8 +63,9 @@ public static class Show
             }
             else if (go.name.StartsWith("Traffic") && null != GameManager.Instance)
             {
+                var moving = GameManager.Instance.RaceState == GameManager.EnRaceState.Running && Time.timeScale > 0f;
                 Engine.Print(string.Format("traffic {0} x={1} z={2} kmh={3}", go.name, Number(go.transform.position.x),
-                    Number(go.transform.position.z), Number(GameManager.Instance.TrafficSpeedMs * 3.6f)));
+                    Number(go.transform.position.z), Number(moving ? GameManager.Instance.TrafficSpeedMs * 3.6f : 0f)));
             }
         }
     }

@@ -21,8 +21,6 @@ public static class AdmobHandler
     /// </summary>
     public static bool NextVideoUnrewarded;
 
-    public static bool BannerVisible { get; private set; }
-
     public static bool InterstitialVisible
     {
         get { return Time.unscaledTime < mInterstitialEnd; }
@@ -71,12 +69,10 @@ public static class AdmobHandler
     public static void ShowBanner()
     {
         Engine.Print("ad: banner shown");
-        BannerVisible = true;
     }
 
     public static void HideBanner()
     {
         Engine.Print("ad: banner hidden");
-        BannerVisible = false;
     }
 }

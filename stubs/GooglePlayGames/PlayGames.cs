@@ -72,29 +72,23 @@ namespace GooglePlayGames.BasicApi.SavedGame
     public interface ISavedGameMetadata
     {
         string Filename { get; }
-        string Description { get; }
     }
 
     /// <summary>
-    /// Changes to a slot's metadata, applied by CommitUpdate.
+    /// Changes to a slot's metadata; nothing reads them, so none is kept.
     /// </summary>
     public class SavedGameMetadataUpdate
     {
-        public string UpdatedDescription { get; private set; }
-
         public class Builder
         {
-            private string mDescription;
-
             public Builder WithUpdatedDescription(string description)
             {
-                mDescription = description;
                 return this;
             }
 
             public SavedGameMetadataUpdate Build()
             {
-                return new SavedGameMetadataUpdate { UpdatedDescription = mDescription };
+                return new SavedGameMetadataUpdate();
             }
         }
     }
@@ -121,7 +115,6 @@ namespace GooglePlayGames
         private class Slot : ISavedGameMetadata
         {
             public string Filename { get; set; }
-            public string Description { get; set; }
             public byte[] Data = new byte[0];
         }
 
@@ -295,7 +288,6 @@ namespace GooglePlayGames
             {
                 Slot slot = mSlots[metadata.Filename];
                 slot.Data = (byte[])data.Clone();
-                slot.Description = update.UpdatedDescription;
             }
             SavedGameRequestStatus status = Status;
             Engine.Post(() => callback(status, metadata));

@@ -16,7 +16,6 @@ namespace GooglePlayGames.BasicApi.Multiplayer
         void OnRoomConnected(bool success);
         void OnLeftRoom();
         void OnParticipantLeft(Participant participant);
-        void OnPeersConnected(string[] participantIds);
         void OnPeersDisconnected(string[] participantIds);
         void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data);
     }

@@ -7,11 +7,10 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Play and Stop set isPlaying; it stays playing until stopped.
+    /// Play sets isPlaying; it stays playing.
     /// </summary>
     public class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public float pitch = 1;
         public float volume = 1;
         public bool loop;
@@ -21,11 +20,6 @@ namespace UnityEngine
         public void Play()
         {
             isPlaying = true;
-        }
-
-        public void Stop()
-        {
-            isPlaying = false;
         }
 
         public static void PlayClipAtPoint(AudioClip clip, Vector3 position)

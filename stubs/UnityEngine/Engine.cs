@@ -184,7 +184,7 @@ namespace UnityEngine
             mNextOperation = null;
             foreach (GameObject go in SceneObjects.ToArray())
             {
-                if (null == go.transform.parent && !go.mKeep)
+                if (null == go.transform.parent)
                 {
                     Kill(go);
                 }

@@ -1,5 +1,5 @@
 // Stand-in for Unity's GameObject, written for this project: components, activation (with
-// Awake on first activation), component searches, SendMessage and Find.
+// Awake on first activation), component searches and SendMessage.
 using System;
 using System.Collections.Generic;
 
@@ -13,7 +13,6 @@ namespace UnityEngine
         internal readonly List<Component> mComponents = new List<Component>();
         internal bool mActive = true;
         internal bool mAsset;
-        internal bool mKeep;
 
         public GameObject() : this("New Game Object")
         {
@@ -151,14 +150,6 @@ namespace UnityEngine
                     }
                 }
             }
-        }
-
-        /// <summary>
-        /// The first active object of the scene with that name, or null.
-        /// </summary>
-        public static GameObject Find(string name)
-        {
-            return Engine.SceneObjects.Find(go => go.name == name && go.activeInHierarchy);
         }
     }
 }

@@ -17,23 +17,6 @@ namespace UnityEngine
             this.y = y;
         }
 
-        public static Vector2 zero => new Vector2(0, 0);
-
-        public static Vector2 one => new Vector2(1, 1);
-
-        public float magnitude => (float)Math.Sqrt(x * x + y * y);
-
-        public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-
-        public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-
-        public static Vector2 operator *(Vector2 a, float d) => new Vector2(a.x * d, a.y * d);
-
-        public static Vector2 operator /(Vector2 a, float d) => new Vector2(a.x / d, a.y / d);
-
-        public static implicit operator Vector3(Vector2 v) => new Vector3(v.x, v.y, 0);
-
-        public static implicit operator Vector2(Vector3 v) => new Vector2(v.x, v.y);
     }
 
     /// <summary>
@@ -52,10 +35,6 @@ namespace UnityEngine
             this.z = z;
         }
 
-        public Vector3(float x, float y) : this(x, y, 0)
-        {
-        }
-
         public static Vector3 zero => new Vector3(0, 0, 0);
 
         public static Vector3 one => new Vector3(1, 1, 1);
@@ -63,8 +42,6 @@ namespace UnityEngine
         public static Vector3 up => new Vector3(0, 1, 0);
 
         public static Vector3 forward => new Vector3(0, 0, 1);
-
-        public static Vector3 back => new Vector3(0, 0, -1);
 
         public static Vector3 right => new Vector3(1, 0, 0);
 
@@ -76,20 +53,11 @@ namespace UnityEngine
 
         public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
 
-        public static float Dot(Vector3 a, Vector3 b) => a.x * b.x + a.y * b.y + a.z * b.z;
-
         public static Vector3 Cross(Vector3 a, Vector3 b) => new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
 
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
-
-        public static Vector3 MoveTowards(Vector3 current, Vector3 target, float maxDistanceDelta)
-        {
-            Vector3 d = target - current;
-            float m = d.magnitude;
-            return m <= maxDistanceDelta || 0 == m ? target : current + d / m * maxDistanceDelta;
-        }
 
         public static Vector3 SmoothDamp(Vector3 current, Vector3 target, ref Vector3 currentVelocity, float smoothTime, float maxSpeed = Mathf.Infinity)
         {
@@ -109,8 +77,6 @@ namespace UnityEngine
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
 
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
-
-        public static Vector3 operator -(Vector3 a) => new Vector3(-a.x, -a.y, -a.z);
 
         public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
 
@@ -209,44 +175,6 @@ namespace UnityEngine
             return new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb);
         }
 
-        public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
-
-        /// <summary>
-        /// The rotation whose forward is forward and whose up leans to upwards.
-        /// </summary>
-        public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
-        {
-            Vector3 z = forward.normalized;
-            Vector3 x = Vector3.Cross(upwards, z).normalized;
-            if (z == Vector3.zero)
-            {
-                return identity;
-            }
-            if (x == Vector3.zero)
-            {
-                x = Vector3.Cross(Vector3.forward, z).normalized;
-            }
-            Vector3 y = Vector3.Cross(z, x);
-            double trace = x.x + y.y + z.z;
-            if (trace > 0)
-            {
-                double s = Math.Sqrt(trace + 1) * 2;
-                return Make(s / 4, (y.z - z.y) / s, (z.x - x.z) / s, (x.y - y.x) / s);
-            }
-            if (x.x > y.y && x.x > z.z)
-            {
-                double s = Math.Sqrt(1 + x.x - y.y - z.z) * 2;
-                return Make((y.z - z.y) / s, s / 4, (y.x + x.y) / s, (z.x + x.z) / s);
-            }
-            if (y.y > z.z)
-            {
-                double s = Math.Sqrt(1 + y.y - x.x - z.z) * 2;
-                return Make((z.x - x.z) / s, (y.x + x.y) / s, s / 4, (z.y + y.z) / s);
-            }
-            double u = Math.Sqrt(1 + z.z - x.x - y.y) * 2;
-            return Make((x.y - y.x) / u, (z.x + x.z) / u, (z.y + y.z) / u, u / 4);
-        }
-
         public static Quaternion operator *(Quaternion a, Quaternion b)
         {
             return new Quaternion(a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y, a.w * b.y - a.x * b.z + a.y * b.w + a.z * b.x,
@@ -261,8 +189,6 @@ namespace UnityEngine
         }
 
         private static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-
-        private static Quaternion Make(double w, double x, double y, double z) => new Quaternion((float)x, (float)y, (float)z, (float)w);
 
         private static Quaternion Normalize(Quaternion q)
         {
@@ -284,8 +210,6 @@ namespace UnityEngine
     public struct Matrix4x4
     {
         public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
-
-        public static Matrix4x4 identity => Scale(Vector3.one);
 
         public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
         {
@@ -330,25 +254,17 @@ namespace UnityEngine
 
     public static class Mathf
     {
-        public const float PI = (float)Math.PI;
-        public const float Epsilon = float.Epsilon;
         public const float Infinity = float.PositiveInfinity;
 
         public static float Abs(float f) => Math.Abs(f);
 
-        public static int Abs(int value) => Math.Abs(value);
-
         public static float Min(float a, float b) => a < b ? a : b;
-
-        public static int Min(int a, int b) => a < b ? a : b;
 
         public static float Max(float a, float b) => a > b ? a : b;
 
         public static int Max(int a, int b) => a > b ? a : b;
 
         public static float Clamp(float value, float min, float max) => value < min ? min : value > max ? max : value;
-
-        public static int Clamp(int value, int min, int max) => value < min ? min : value > max ? max : value;
 
         public static float Clamp01(float value) => Clamp(value, 0, 1);
 
@@ -359,25 +275,6 @@ namespace UnityEngine
         public static float MoveTowards(float current, float target, float maxDelta) => Abs(target - current) <= maxDelta ? target : current + Sign(target - current) * maxDelta;
 
         public static float Sign(float f) => f >= 0 ? 1 : -1;
-
-        public static float Sqrt(float f) => (float)Math.Sqrt(f);
-
-        public static float Sin(float f) => (float)Math.Sin(f);
-
-        public static float Cos(float f) => (float)Math.Cos(f);
-
-        public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
-
-        public static float Pow(float f, float p) => (float)Math.Pow(f, p);
-
-        public static float Round(float f) => (float)Math.Round(f);
-
-        public static float Repeat(float t, float length) => Clamp(t - (float)Math.Floor(t / length) * length, 0, length);
-
-        public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed = Infinity)
-        {
-            return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, Time.deltaTime);
-        }
 
         /// <summary>
         /// A critically damped spring toward target (Game Programming Gems 4, 1.10), never

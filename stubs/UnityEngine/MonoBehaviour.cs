@@ -1,12 +1,11 @@
 // Stand-in for Unity's Component, Behaviour and MonoBehaviour, written for this project: the
 // owner object, the component searches, enabled and coroutines.
-using System;
 using System.Collections;
 
 namespace UnityEngine
 {
     /// <summary>
-    /// A part of a GameObject; the searches and SendMessage go to its object.
+    /// A part of a GameObject; the searches go to its object.
     /// </summary>
     public class Component : Object
     {
@@ -27,11 +26,6 @@ namespace UnityEngine
             return mGameObject.GetComponent<T>();
         }
 
-        public Component GetComponent(Type type)
-        {
-            return mGameObject.GetComponent(type);
-        }
-
         public T GetComponentInChildren<T>(bool includeInactive = false)
         {
             return mGameObject.GetComponentInChildren<T>(includeInactive);
@@ -45,11 +39,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>()
         {
             return mGameObject.GetComponentInParent<T>();
-        }
-
-        public void SendMessage(string methodName, object value = null)
-        {
-            mGameObject.SendMessage(methodName, value);
         }
     }
 
@@ -84,11 +73,6 @@ namespace UnityEngine
             {
                 routine.mDone = true;
             }
-        }
-
-        public void StopCoroutine(IEnumerator routine)
-        {
-            Engine.StopCoroutines(c => c.mRoutine == routine);
         }
     }
 }

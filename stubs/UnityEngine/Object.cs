@@ -1,6 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object, written for this project: names, the rule that a
-// destroyed object equals null, Destroy, Instantiate (a clone made as Unity makes one), the
-// FindObjectOfType searches and DontDestroyOnLoad.
+// destroyed object equals null, Destroy and Instantiate (a clone made as Unity makes one).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -60,52 +59,7 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object
         {
-            return (T)Clone(original, false, Vector3.zero, Quaternion.identity);
-        }
-
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
-        {
-            return (T)Clone(original, true, position, rotation);
-        }
-
-        public static T FindObjectOfType<T>() where T : Object
-        {
-            T[] found = FindObjectsOfType<T>();
-            return found.Length > 0 ? found[0] : null;
-        }
-
-        /// <summary>
-        /// Components of type T on active objects of the scene, in creation order.
-        /// </summary>
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            var found = new List<T>();
-            foreach (GameObject go in Engine.SceneObjects)
-            {
-                if (go.activeInHierarchy)
-                {
-                    foreach (Component c in go.mComponents)
-                    {
-                        if (c is T t)
-                        {
-                            found.Add(t);
-                        }
-                    }
-                }
-            }
-            return found.ToArray();
-        }
-
-        /// <summary>
-        /// The object's root hierarchy survives scene switches.
-        /// </summary>
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (null != (object)go)
-            {
-                go.transform.root.gameObject.mKeep = true;
-            }
+            return (T)Clone(original);
         }
 
         /// <summary>
@@ -113,15 +67,15 @@ namespace UnityEngine
         /// named "NAME(Clone)" with the original's world pose, copies the serialized fields with
         /// references into the hierarchy pointed at their copies, then runs Awake.
         /// </summary>
-        private static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
+        private static Object Clone(Object original)
         {
             GameObject source = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var components = new List<Component>();
             GameObject copy = CloneTree(source, null, map, components);
             copy.name = source.name + "(Clone)";
-            copy.transform.localPosition = place ? position : source.transform.position;
-            copy.transform.localRotation = place ? rotation : source.transform.rotation;
+            copy.transform.localPosition = source.transform.position;
+            copy.transform.localRotation = source.transform.rotation;
             foreach (Component c in components)
             {
                 CopyFields(c, map[c], map, 0);

@@ -25,8 +25,6 @@ namespace UnityEngine
         public bool enabled = true;
         public bool isTrigger;
 
-        public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
-
         public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 
@@ -38,13 +36,12 @@ namespace UnityEngine
         public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        public override Bounds bounds => new Bounds(transform.position + center, Vector3.Scale(size, transform.lossyScale));
+        public Bounds bounds => new Bounds(transform.position + center, Vector3.Scale(size, transform.lossyScale));
     }
 
     public class Rigidbody : Component
     {
         public bool isKinematic;
-        public Vector3 velocity;
     }
 
     /// <summary>
@@ -52,23 +49,14 @@ namespace UnityEngine
     /// </summary>
     public class Collision
     {
-        internal Collision(Collider other, Collider self)
+        internal Collision(Collider other)
         {
             collider = other;
-            rigidbody = other.attachedRigidbody;
-            Rigidbody own = self.attachedRigidbody;
-            relativeVelocity = (null != rigidbody ? rigidbody.velocity : Vector3.zero) - (null != own ? own.velocity : Vector3.zero);
         }
 
         public Collider collider { get; }
 
         public GameObject gameObject => collider.gameObject;
-
-        public Transform transform => collider.transform;
-
-        public Rigidbody rigidbody { get; }
-
-        public Vector3 relativeVelocity { get; }
     }
 
     public static partial class Engine
@@ -122,8 +110,8 @@ namespace UnityEngine
                     else
                     {
                         string message = stay ? "OnCollisionStay" : "OnCollisionEnter";
-                        Touch(a, message, new Collision(b, a));
-                        Touch(b, message, new Collision(a, b));
+                        Touch(a, message, new Collision(b));
+                        Touch(b, message, new Collision(a));
                     }
                 }
             }

@@ -30,8 +30,6 @@ namespace UnityEngine
 
         public static Color gray => new Color(0.5f, 0.5f, 0.5f);
 
-        public static Color grey => gray;
-
         public static Color red => new Color(1, 0, 0);
 
         public static Color green => new Color(0, 1, 0);
@@ -39,14 +37,6 @@ namespace UnityEngine
         public static Color blue => new Color(0, 0, 1);
 
         public static Color yellow => new Color(1, 0.92f, 0.016f);
-
-        public static Color clear => new Color(0, 0, 0, 0);
-
-        public static Color Lerp(Color x, Color y, float t)
-        {
-            t = Mathf.Clamp01(t);
-            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
-        }
 
         public static bool operator ==(Color x, Color y)
         {
@@ -104,8 +94,8 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Holds materials, one by default. material and materials give this renderer its own copies
-    /// (made once) as Unity does; sharedMaterial does not.
+    /// Holds materials, one by default. materials gives this renderer its own copies (made once)
+    /// as Unity does.
     /// </summary>
     public class Renderer : Component
     {
@@ -113,18 +103,6 @@ namespace UnityEngine
         [SerializeField]
         private Material[] mMaterials = { new Material() };
         private bool mOwnMaterials;
-
-        public Material sharedMaterial
-        {
-            get => mMaterials[0];
-            set => mMaterials[0] = value;
-        }
-
-        public Material material
-        {
-            get => materials[0];
-            set => mMaterials[0] = value;
-        }
 
         public Material[] materials
         {
@@ -218,11 +196,6 @@ namespace UnityEngine
         public float nearClipPlane = 0.3f;
         public int cullingMask = -1;
         private Matrix4x4? mProjection;
-
-        /// <summary>
-        /// The first enabled camera on an active object.
-        /// </summary>
-        public static Camera main => Array.Find(FindObjectsOfType<Camera>(), c => c.enabled);
 
         public Matrix4x4 projectionMatrix
         {

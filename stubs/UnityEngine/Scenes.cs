@@ -21,7 +21,7 @@ namespace UnityEngine.SceneManagement
     }
 
     /// <summary>
-    /// Switches at the end of the frame; the old scene's objects are destroyed unless kept.
+    /// Switches at the end of the frame; the old scene's objects are destroyed.
     /// </summary>
     public static class SceneManager
     {

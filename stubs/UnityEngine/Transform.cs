@@ -59,12 +59,6 @@ namespace UnityEngine
 
         public Transform root => null == mParent ? this : mParent.root;
 
-        public Vector3 forward => rotation * Vector3.forward;
-
-        public Vector3 right => rotation * Vector3.right;
-
-        public Vector3 up => rotation * Vector3.up;
-
         /// <summary>
         /// With worldPositionStays the world position, rotation and scale are kept; else the
         /// local ones.
@@ -95,27 +89,9 @@ namespace UnityEngine
             localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
-        public void Rotate(Vector3 eulers)
-        {
-            Rotate(eulers.x, eulers.y, eulers.z);
-        }
-
         public Transform GetChild(int index)
         {
             return mChildren[index];
-        }
-
-        /// <summary>
-        /// A child by name, or a descendant by a "child/grandchild" path; inactive ones too.
-        /// </summary>
-        public Transform Find(string n)
-        {
-            Transform t = this;
-            foreach (string part in n.Split('/'))
-            {
-                t = t?.mChildren.Find(c => c.name == part);
-            }
-            return t;
         }
 
         public Vector3 TransformPoint(Vector3 p)
