@@ -8,8 +8,7 @@ using UnityEngine;
 public static class GarageScene
 {
     /// <summary>
-    /// Each row: an object, then the name prefixes of GuiInGarage's objects that sit under it. The
-    /// rows run in order, so a price label goes under its button before the button moves.
+    /// Where GuiInGarage's objects sit, as rows for SceneBuilder.Group.
     /// </summary>
     private static readonly string[][] Groups =
     {

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using GooglePlayGames;
 using RtmMessages_;
 using UnityEngine;
@@ -45,12 +44,12 @@ public static class PeerCommands
                 done = Send(new Info { Command = int.Parse(args[0]), Data = int.Parse(args[1]) });
                 break;
             case "finish":
-                var time = BitConverter.ToInt32(BitConverter.GetBytes(float.Parse(args[0], CultureInfo.InvariantCulture)), 0);
+                var time = BitConverter.SingleToInt32Bits(float.Parse(args[0]));
                 done = Send(new Info { Command = (int)Info.EnCommand.Finished, Data = time })
                     && Send(new Info { Command = (int)Info.EnCommand.Score, Data = int.Parse(args[1]) });
                 break;
             case "state":
-                var state = new PlayerState { PositionZ = float.Parse(args[0], CultureInfo.InvariantCulture), PositionX = float.Parse(args[1], CultureInfo.InvariantCulture) };
+                var state = new PlayerState { PositionZ = float.Parse(args[0]), PositionX = float.Parse(args[1]) };
                 done = Peer.Send(RtmDataManipulator.SerializeMessage(state, (byte)RtmView.EnViewId.AllViews));
                 break;
             case "traffic":

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using System.IO;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -11,11 +10,8 @@ using UnityEngine;
 /// </summary>
 public static class Program
 {
-    private const float FrameSeconds = 0.02f;
-
     public static void Main()
     {
-        CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 
         Engine.RegisterScene("consent", StartScenes.BuildConsent);
@@ -68,7 +64,7 @@ public static class Program
                 Frames(int.Parse(argument));
                 break;
             case "seconds":
-                Frames((int)Math.Round(float.Parse(argument) / FrameSeconds));
+                Frames((int)Math.Round(float.Parse(argument) / Time.fixedDeltaTime));
                 break;
             case "press":
                 var target = FindActive(argument);
@@ -84,9 +80,10 @@ public static class Program
                 Press(FindActive(argument), false);
                 break;
             case "key":
-                Input.SetKeyHeld(ParseKey(argument), true);
+                var key = ParseKey(argument);
+                Input.SetKeyHeld(key, true);
                 Frames(1);
-                Input.SetKeyHeld(ParseKey(argument), false);
+                Input.SetKeyHeld(key, false);
                 Frames(1);
                 break;
             case "keydown":
@@ -192,7 +189,7 @@ public static class Program
         {
             var value = field.GetValue(message);
             var array = value as Array;
-            text.Append(" " + field.Name + "=" + (null != array ? array.Length.ToString() : Convert.ToString(value, CultureInfo.InvariantCulture)));
+            text.Append(" " + field.Name + "=" + (null != array ? array.Length.ToString() : Convert.ToString(value)));
         }
 
         Engine.Print(text.ToString());

@@ -8,8 +8,7 @@ using UnityEngine;
 public static class Road1Scene
 {
     /// <summary>
-    /// Each row: an object, then the name prefixes of GuiInGame's objects that sit under it, in
-    /// order, so a label goes under its button before the button moves.
+    /// Where GuiInGame's objects sit, as rows for SceneBuilder.Group.
     /// </summary>
     private static readonly string[][] Groups =
     {

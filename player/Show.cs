@@ -1,4 +1,3 @@
-using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -78,7 +77,7 @@ public static class Show
 
     private static string Number(float value)
     {
-        return value.ToString("0.##", CultureInfo.InvariantCulture);
+        return value.ToString("0.##");
     }
 
     private static string Hex(Color color)

@@ -100,13 +100,14 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 0 before the start, the running (scaled) time while racing, the finish time after.
+    /// 0 before the start (also when paused in the countdown), the running (scaled) time while
+    /// racing, the finish time after.
     /// </summary>
     public float RaceTime
     {
         get
         {
-            if (RaceState == EnRaceState.Ready || RaceState == EnRaceState.Starting)
+            if (0f == StartTime)
             {
                 return 0f;
             }
@@ -173,7 +174,7 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The protocol's version times 100 plus the track's number (from 1); 0 tracks unknown.
+    /// The protocol's version times 100 plus the track's number (from 1, 0 for an unknown track).
     /// </summary>
     public static uint GenerateMultiplayerVariant(string track)
     {

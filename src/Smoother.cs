@@ -5,12 +5,10 @@ using System.Collections.Generic;
 /// </summary>
 public class Smoother
 {
-    private readonly int mSize;
     private readonly Queue<float> mValues;
 
     public Smoother(int size)
     {
-        mSize = size;
         mValues = new Queue<float>(size);
     }
 

@@ -13,14 +13,6 @@ public class GarageTests
     private const string Green = "#9DFF00C0";
 
     /// <summary>
-    /// A first launch: accept the consent, then the intro loads the garage.
-    /// </summary>
-    private static string First(string dataDir, params string[] commands)
-    {
-        return PlayerRun.Run(dataDir, new[] { "press AcceptButton", "frames 12" }.Concat(commands).ToArray());
-    }
-
-    /// <summary>
     /// A later launch with the same data: straight to the garage.
     /// </summary>
     private static string Again(string dataDir, params string[] commands)
@@ -33,7 +25,7 @@ public class GarageTests
     /// </summary>
     private static List<string>[] Shows(string output)
     {
-        return output.Split("scene: ").Skip(1).Select(s => s.Split('\n').ToList()).ToArray();
+        return PlayerRun.Shows(output).Select(s => s.Split('\n').ToList()).ToArray();
     }
 
     private static string Car(List<string> show)
@@ -49,7 +41,7 @@ public class GarageTests
     [Fact]
     public void CarSelectionShowsEachCarAndPlayNeedsAnOwnedOne()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "show", "press NextCarButton", "press PlayButton", "show", "press PreviousCarButton", "press PlayButton", "show"));
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "show", "press NextCarButton", "press PlayButton", "show", "press PreviousCarButton", "press PlayButton", "show"));
         Assert.StartsWith("car G6 ", Car(s[0]));
         Assert.Contains("SpeedValue #FFFFFFFF w=270", s[0]);
         Assert.DoesNotContain(s[0], l => l.StartsWith("LockImage"));
@@ -66,7 +58,7 @@ public class GarageTests
     public void BuyingTheCheapCarTakesItsPriceAndKeepsIt()
     {
         var dir = PlayerRun.NewDataDir();
-        var s = Shows(First(dir, "press NextCarButton", "press BuyButton", "press WidgetYesNoButtonNo", "show", "press BuyButton", "press WidgetYesNoButtonYes", "show"));
+        var s = Shows(PlayerRun.InGarage(dir, "press NextCarButton", "press BuyButton", "press WidgetYesNoButtonNo", "show", "press BuyButton", "press WidgetYesNoButtonYes", "show"));
         Assert.Contains("MoneyLabel: 750", s[0]);
         Assert.DoesNotContain("WidgetYesNo", s[0]);
         Assert.Contains(s[0], l => l.StartsWith("LockImage"));
@@ -81,7 +73,7 @@ public class GarageTests
     [Fact]
     public void TheDearCarShowsARedButtonAndNoDialog()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press PreviousCarButton", "press BuyButton", "show"))[0];
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press PreviousCarButton", "press BuyButton", "show"))[0];
         Assert.StartsWith("car CV6 ", Car(s));
         Assert.Contains("BuyButton " + Red + " w=100", s);
         Assert.DoesNotContain("WidgetYesNo", s);
@@ -91,7 +83,7 @@ public class GarageTests
     public void AnUpgradeMovesItsBarAndIsSaved()
     {
         var dir = PlayerRun.NewDataDir();
-        var s = Shows(First(dir, "show", "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "show", "press UpgradeSpeedButton", "show"));
+        var s = Shows(PlayerRun.InGarage(dir, "show", "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "show", "press UpgradeSpeedButton", "show"));
         Assert.Contains("UpgradeSpeedPrice: 300", s[0]);
         Assert.Contains("MoneyLabel: 450", s[1]);
         Assert.Contains("SpeedValue #FFFFFFFF w=330", s[1]);
@@ -106,7 +98,7 @@ public class GarageTests
     {
         var dir = PlayerRun.NewDataDir();
         var pickRed = new[] { "press ChangeColorButton", "press ColorWidgetColorButton(Clone)#4", "press ColorWidgetApplyColorButton", "show" };
-        var s = Shows(First(dir, pickRed.Concat(new[] { "press ColorWidgetCloseButton", "show" }).Concat(Ads(11)).Concat(pickRed).ToArray()));
+        var s = Shows(PlayerRun.InGarage(dir, pickRed.Concat(new[] { "press ColorWidgetCloseButton", "show" }).Concat(Ads(11)).Concat(pickRed).ToArray()));
         Assert.Equal(6, s[0].Count(l => l.StartsWith("ColorWidgetColorButton")));
         Assert.EndsWith("color=#FF0000FF", Car(s[0]));
         Assert.Contains("MoneyLabel: 750", s[0]);
@@ -120,7 +112,7 @@ public class GarageTests
     [Fact]
     public void ThePlateNeedsFiveOnlineWins()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press LicensePlateButton", "show"))[0];
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press LicensePlateButton", "show"))[0];
         Assert.Contains("WarningWidgetDescriptionLabel: To modify license plate, you need to win 5 online races!", s);
         Assert.Contains("LicensePlateGarageLabel: Player", s);
     }
@@ -143,7 +135,7 @@ public class GarageTests
     public void OptionsToggleAndCloseSavesThem()
     {
         var dir = PlayerRun.NewDataDir();
-        var s = Shows(First(dir, "press OptionsButton", "show", "press OptionsWidgetMirrorsButton", "press OptionsWidgetSoundButton",
+        var s = Shows(PlayerRun.InGarage(dir, "press OptionsButton", "show", "press OptionsWidgetMirrorsButton", "press OptionsWidgetSoundButton",
             "press OptionsWidgetTransmissionButton", "press OptionsWidgetCloseButton"))[0];
         Assert.Contains("OptionsWidgetMirrorsButtonLabel: Off", s);
         Assert.Contains("OptionsWidgetSoundButtonLabel: On", s);
@@ -158,7 +150,7 @@ public class GarageTests
     public void TheIconSignsOutAndTheButtonsSignInFirst()
     {
         // Signed in on the first run; signed out, the first press signs in and the next one opens.
-        var all = First(PlayerRun.NewDataDir(), "seconds 0.6", "show", "press LeaderboardsButton", "press AchievementsButton",
+        var all = PlayerRun.InGarage(PlayerRun.NewDataDir(), "seconds 0.6", "show", "press LeaderboardsButton", "press AchievementsButton",
             "press SignInOutSprite", "seconds 0.6", "show", "press AchievementsButton", "press LeaderboardsButton");
         var s = Shows(all);
         Assert.Contains(s[0], l => l.StartsWith("SignInOutSprite ") && l.EndsWith("sprite=SignOut"));
@@ -171,7 +163,7 @@ public class GarageTests
     [Fact]
     public void SavedGamesRoundTrip()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press SavedGamesButton", "show", "frames 2", "press SavedGamesSaveButton",
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press SavedGamesButton", "show", "frames 2", "press SavedGamesSaveButton",
             "press SaveConfirmationYesButton", "frames 2", "show", "press WarningWidgetOkButton", "press UpgradeSpeedButton",
             "press WidgetYesNoButtonYes", "press SavedGamesButton", "frames 2", "show", "press SavedGamesLoadButton",
             "press SaveConfirmationYesButton", "show"));
@@ -189,7 +181,7 @@ public class GarageTests
     public void AnAdPaysItsCoins()
     {
         var dir = PlayerRun.NewDataDir();
-        var s = Shows(First(dir, "press AddMoneyButton", "show", "press WidgetYesNoButtonYes", "frames 1", "show"));
+        var s = Shows(PlayerRun.InGarage(dir, "press AddMoneyButton", "show", "press WidgetYesNoButtonYes", "frames 1", "show"));
         Assert.Contains("WidgetYesNoDescLabel: Watch a Video Ad and get coins?", s[0]);
         Assert.Contains("WarningWidgetDescriptionLabel: You have won 500 cash!", s[1]);
         Assert.Contains("MoneyLabel: 1250", s[1]);
@@ -199,7 +191,7 @@ public class GarageTests
     [Fact]
     public void TheRateButtonShowsOnALaterVisitWith5000()
     {
-        var output = First(PlayerRun.NewDataDir(), Ads(9).Concat(new[] { "show", "press PlayButton", "press PlayButton", "frames 100",
+        var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), Ads(9).Concat(new[] { "show", "press PlayButton", "press PlayButton", "frames 100",
             "press PauseButton", "press GarageButton", "press WidgetYesNoButtonYes", "frames 5", "press RateButtonNon",
             "press RateWidgetNonButtonCancel", "show", "press RateButtonNon", "press RateWidgetNonButtonRate", "show" }).ToArray());
         var s = Shows(output);
@@ -213,7 +205,7 @@ public class GarageTests
     [Fact]
     public void EscapeOpensTheQuitDialog()
     {
-        var output = First(PlayerRun.NewDataDir(), "key Escape", "show", "press QuitWidgetCancelButton", "show", "key Escape",
+        var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "key Escape", "show", "press QuitWidgetCancelButton", "show", "key Escape",
             "press QuitWidgetCommercialButton", "key Escape", "press QuitWidgetQuitButton", "show");
         var s = Shows(output);
         Assert.Contains("analytics: CommercialHosted CommercialShown ParkingOnline", output);
@@ -229,7 +221,7 @@ public class GarageTests
     {
         var dir = PlayerRun.NewDataDir();
         var presses = Enumerable.Repeat("press MoneyLabel", 9).ToArray();
-        var s = Shows(First(dir, presses.Concat(new[] { "show", "press MoneyLabel", "frames 30", "show" }).ToArray()));
+        var s = Shows(PlayerRun.InGarage(dir, presses.Concat(new[] { "show", "press MoneyLabel", "frames 30", "show" }).ToArray()));
         Assert.DoesNotContain(s[0], l => l.StartsWith("FPS"));
         Assert.Contains("FPS: 50.00 FPS", s[1]);
         Assert.Contains("FPS: 50.00 FPS", Shows(Again(dir, "frames 30", "show"))[0]);
@@ -238,7 +230,7 @@ public class GarageTests
     [Fact]
     public void PlaySingleLoadsTheRaceAndMultiplayerNeedsSignIn()
     {
-        var output = First(PlayerRun.NewDataDir(), "press SignInOutSprite", "press PlayButton", "press GameModeMultiplayerButton",
+        var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "press SignInOutSprite", "press PlayButton", "press GameModeMultiplayerButton",
             "press PlayButton", "show", "key Escape", "press GameModeSinglePlayerButton", "show", "press PlayButton", "show", "frames 5");
         var s = Shows(output);
         Assert.Contains("WarningWidgetDescriptionLabel: In order to play online race, you must login to games services.", s[0]);
@@ -253,7 +245,7 @@ public class GarageTests
     [Fact]
     public void UpgradesGoLevelByLevelUntilNoneIsLeft()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), Ads(1).Concat(new[] { "press UpgradeSpeedButton", "press WidgetYesNoButtonYes",
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), Ads(1).Concat(new[] { "press UpgradeSpeedButton", "press WidgetYesNoButtonYes",
             "show", "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "show" }).ToArray()));
         Assert.Contains("UpgradeSpeedPrice: 600", s[0]);
         Assert.Contains("UpgradeSpeedButton " + Green + " w=100", s[0]);
@@ -266,7 +258,7 @@ public class GarageTests
     [Fact]
     public void PricesComeFromTheCarAndItsUpgrades()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press NextCarButton", "show", "press BuyButton", "press WidgetYesNoButtonYes", "show"));
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press NextCarButton", "show", "press BuyButton", "press WidgetYesNoButtonYes", "show"));
         Assert.Contains("BuyButton " + Green + " w=100", s[0]);
         Assert.Contains("UpgradeSpeedPrice: 350", s[1]);
         Assert.Contains("UpgradeSpeedButton " + Red + " w=100", s[1]);
@@ -275,7 +267,7 @@ public class GarageTests
     [Fact]
     public void CarSelectionWrapsRound()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press NextCarButton", "press NextCarButton", "press NextCarButton", "show",
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press NextCarButton", "press NextCarButton", "press NextCarButton", "show",
             "press PreviousCarButton", "show"));
         Assert.StartsWith("car G6 ", Car(s[0]));
         Assert.Single(s[0], l => l.StartsWith("car "));
@@ -287,7 +279,7 @@ public class GarageTests
     {
         var save = new[] { "press SavedGamesButton", "frames 2", "press SavedGamesSaveButton", "press SaveConfirmationYesButton", "frames 2", "press WarningWidgetOkButton" };
         var load = new[] { "press SavedGamesButton", "frames 2", "press SavedGamesLoadButton", "press SaveConfirmationYesButton", "press WarningWidgetOkButton" };
-        var s = Shows(First(PlayerRun.NewDataDir(), Ads(1).Concat(new[] { "press NextCarButton", "press BuyButton", "press WidgetYesNoButtonYes",
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), Ads(1).Concat(new[] { "press NextCarButton", "press BuyButton", "press WidgetYesNoButtonYes",
             "press UpgradeSpeedButton", "press WidgetYesNoButtonYes" }).Concat(save).Concat(new[] { "press NextCarButton", "press NextCarButton",
             "press UpgradeSpeedButton", "press WidgetYesNoButtonYes" }).Concat(load).Concat(new[] { "show", "press NextCarButton", "show" }).ToArray()));
         Assert.Contains("MoneyLabel: 400", s[0]);
@@ -299,7 +291,7 @@ public class GarageTests
     [Fact]
     public void BackClosesTheTopDialogFirst()
     {
-        var s = Shows(First(PlayerRun.NewDataDir(), "press OptionsButton", "press ChangeColorButton", "press LicensePlateButton",
+        var s = Shows(PlayerRun.InGarage(PlayerRun.NewDataDir(), "press OptionsButton", "press ChangeColorButton", "press LicensePlateButton",
             "key Escape", "show", "key Escape", "show", "key Escape", "show", "key Escape", "show"));
         Assert.DoesNotContain("WarningWidget", s[0]);
         Assert.Contains("OptionsWidget", s[0]);

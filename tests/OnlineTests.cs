@@ -4,7 +4,8 @@ using Xunit;
 
 /// <summary>
 /// Jobs 22 to 27, the online race, through the player, the `peer` commands playing the other phone;
-/// then the rules: the winner, view ids and traffic on the follower, the held countdown, shared hits.
+/// then the rules: the winner, view ids and traffic on the follower, variants, shared hits (job 24
+/// also holds the countdown for longer than it lasts).
 /// </summary>
 public class OnlineTests
 {
@@ -12,13 +13,13 @@ public class OnlineTests
     private static readonly string[] ToTheFinish = { "peer ready MI", "seconds 4", "tilt 0.3", "hold GasButton", "seconds 20" };
 
     /// <summary>
-    /// A new user: consent, Play, multiplayer, Play, the Random or Friend button, Play; then the commands.
+    /// A new user: Play, multiplayer, Play, the Random or Friend button, Play; then the commands.
     /// </summary>
     private static string Online(string type, params string[] commands)
     {
-        var start = new[] { "frames 1", "press AcceptButton", "seconds 1", "press PlayButton", "press GameModeMultiplayerButton",
-            "press PlayButton", "press Multiplayer" + type + "Button", "press PlayButton" };
-        return PlayerRun.Run(PlayerRun.NewDataDir(), start.Concat(commands).ToArray());
+        var start = new[] { "press PlayButton", "press GameModeMultiplayerButton", "press PlayButton", "press Multiplayer" + type + "Button",
+            "press PlayButton" };
+        return PlayerRun.InGarage(PlayerRun.NewDataDir(), start.Concat(commands).ToArray());
     }
 
     /// <summary>
@@ -29,20 +30,12 @@ public class OnlineTests
         return Online("Random", new[] { "peer join Rival" }.Concat(commands).ToArray());
     }
 
-    /// <summary>
-    /// The output of each `show`, in order.
-    /// </summary>
-    private static string[] Shows(string output)
-    {
-        return output.Split("\nscene: ").Skip(1).ToArray();
-    }
-
     [Fact]
     public void Job22FriendOrRandomShowTheStatusBackLeavesTheRoomFailureShowsAndAJoinLoadsRoad1()
     {
         var output = Online("Friend", "show", "press BackButton", "peer join Rival", "press MultiplayerRandomButton", "press PlayButton",
             "show", "peer fail", "frames 2", "show", "press BackButton", "press PlayButton", "peer join Rival", "frames 5");
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.Contains("MultiplayerSetupProgressLabel: Waiting for your friend to accept...", shows[0]);
         Assert.Contains("error: peer join Rival: " + NoRoom, output);
         Assert.Contains("MultiplayerSetupProgressLabel: Searching for an opponent...", shows[1]);
@@ -55,23 +48,22 @@ public class OnlineTests
     public void Job23InvitationsToRoad1JoinAutoFromTheRaceThroughTheGarageOthersThroughTheInbox()
     {
         var variant = GameManager.GenerateMultiplayerVariant("road1");
-        var output = PlayerRun.Run(PlayerRun.NewDataDir(), "frames 1", "press AcceptButton", "seconds 1", "peer invite auto " + (variant + 100),
+        var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "peer invite auto " + (variant + 100),
             "peer invite inbox " + GameManager.GenerateMultiplayerVariant("t1"), "peer join Rival", "press PlayButton",
             "press GameModeSinglePlayerButton", "press PlayButton", "frames 10", "peer invite auto", "frames 10", "peer join Rival", "frames 5");
         Assert.Single(Regex.Matches(output, NoRoom));
         Assert.Contains("scene road1\nad: banner hidden\nscene garage\nad: banner hidden\nsent: LicensePlate Text=Player\nscene road1\n", output);
         Assert.Contains("sent: Setup", output);
 
-        output = PlayerRun.Run(PlayerRun.NewDataDir(), "frames 1", "press AcceptButton", "seconds 1", "peer invite inbox", "frames 1",
-            "peer join Rival", "frames 5");
+        output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "peer invite inbox", "frames 1", "peer join Rival", "frames 5");
         Assert.Contains("scene garage\nad: banner hidden\nsent: LicensePlate Text=Player\nscene road1", output);
     }
 
     [Fact]
     public void Job24TheReadyWidgetWaitsForTheOpponentWhoseCarComesWithPlateAndColourThenTheCountdown()
     {
-        var output = Race("peer plate RIVAL1", "peer color red", "seconds 2", "show", "peer ready MI", "frames 2", "show");
-        var shows = Shows(output);
+        var output = Race("peer plate RIVAL1", "peer color red", "seconds 6", "show", "peer ready MI", "frames 2", "show", "seconds 1", "show");
+        var shows = PlayerRun.Shows(output);
         Assert.Contains("sent: StringMessage Data1=1 Data2=0 Text=white\nsent: Setup IsReady=1", output);
         Assert.Contains("Car=G6\nsent: TrafficCarList Cars=40", output);
         Assert.Contains("MultiplayerReadyUserNameLabel: Player\nMultiplayerReadyOpponentNameLabel: Rival", shows[0]);
@@ -82,13 +74,14 @@ public class OnlineTests
         Assert.DoesNotContain("WaitingForOpponentLabel", shows[1]);
         Assert.Contains("car G6 x=1.5 z=-700", shows[1]);
         Assert.Contains("opponent MI view=2 x=-1.5 z=-700 color=#FF0000FF\nLicensePlateLabel: RIVAL1", shows[1]);
+        Assert.Contains("CountdownLabel: 2", shows[2]);
     }
 
     [Fact]
     public void Job25TheStateGoesOutTheOpponentFollowsTheMinimapShowsBothAHitIsSharedAndNoPause()
     {
         var output = Race("peer ready MI", "seconds 4", "hold GasButton", "peer state -650 1.5", "seconds 1", "show", "seconds 7", "show");
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.True(Regex.Matches(output, "sent: PlayerState view=1 ").Count > 10, output);
         Assert.Contains("opponent MI view=2 x=1.5 z=-650", shows[0]);
         Assert.Matches("MinimapUserCar .* at=12.5,", shows[0]);
@@ -106,7 +99,7 @@ public class OnlineTests
         var races = Enumerable.Repeat(again.Concat(ToTheFinish), 4).SelectMany(r => r);
         var output = Race(ToTheFinish.Concat(new[] { "peer finish 95.5 1200", "frames 2", "show" }).Concat(races)
             .Concat(new[] { "press MultiplayerFinishedWidgetQuitButton", "seconds 1", "press LicensePlateButton", "type ACE", "show" }).ToArray());
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.Matches("sent: Info Command=2 Data=[0-9]+\nsent: Info Command=4 Data=", output);
         Assert.Contains("\nMultiplayerFinishedUserWinnerLabel\n", shows[0]);
         Assert.DoesNotContain("MultiplayerFinishedOpponentWinnerLabel", shows[0]);
@@ -126,7 +119,7 @@ public class OnlineTests
         var output = Race(ToTheFinish.Concat(new[] { "peer info 1 1", "press MultiplayerFinishedWidgetRaceAgainButton", "seconds 1" })
             .Concat(ToTheFinish).Concat(new[] { "peer leave", "frames 2", "show", "background", "frames 1", "show",
                 "press DisconnectedWidgetGarageButton", "seconds 1", "peer info 1 1" }).ToArray());
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.Contains("sent: Info Command=1 Data=1", output);
         Assert.Equal(2, Regex.Matches(output, "\nscene road1\n").Count);
         Assert.Contains("MultiplayerFinishedOpponentStatusLabel: Opponent left the race", shows[0]);
@@ -154,7 +147,7 @@ public class OnlineTests
     public void OnTheFollowerItsCarIsView2OnTheLeftAndTheCountdownWaitsForTheLeadersTraffic()
     {
         var output = Online("Random", "peer join Rival p0", "peer ready MI", "seconds 4", "show", "peer traffic", "seconds 1.1", "show");
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.Contains("sent: PlayerState view=2 ", output);
         Assert.DoesNotContain("sent: TrafficCarList", output);
         Assert.Contains("car G6 x=-1.5 z=-700", shows[0]);
@@ -166,22 +159,24 @@ public class OnlineTests
     }
 
     [Fact]
-    public void TheCountdownHoldsUntilTheOpponentIsReady()
+    public void VariantsCarryTheTrackAndRefuseOtherProtocols()
     {
-        var output = Race("seconds 6", "show", "peer ready MI", "frames 2", "show", "seconds 1", "show");
-        var shows = Shows(output);
-        Assert.Contains("WaitingForOpponentLabel", shows[0]);
-        Assert.DoesNotContain("CountdownLabel", shows[0]);
-        Assert.Contains("CountdownLabel: 3", shows[1]);
-        Assert.DoesNotContain("WaitingForOpponentLabel", shows[1]);
-        Assert.Contains("CountdownLabel: 2", shows[2]);
+        foreach (var track in new[] { "road1", "s", "t1" })
+        {
+            uint variant = GameManager.GenerateMultiplayerVariant(track);
+            Assert.InRange(variant, 1u, 1023u);
+            Assert.True(GameManager.IsVariantSupportedProtocol(variant));
+            Assert.Equal(track, GameManager.ExtractTrackNameFromVariant(variant));
+        }
+
+        Assert.False(GameManager.IsVariantSupportedProtocol(GameManager.GenerateMultiplayerVariant("road1") + 100));
     }
 
     [Fact]
     public void TheOpponentsHitTakesThatTrafficCarOut()
     {
         var output = Race("peer ready MI", "frames 5", "show", "peer info 3 0", "frames 2", "show");
-        var shows = Shows(output);
+        var shows = PlayerRun.Shows(output);
         Assert.Contains("traffic Traffic0 ", shows[0]);
         Assert.DoesNotContain("traffic Traffic0 ", shows[1]);
         Assert.Contains("traffic Traffic1 ", shows[1]);

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 
 /// <summary>
 /// Runs the built player as its own process, as a person would: the commands go to its standard
@@ -40,5 +41,22 @@ public static class PlayerRun
 
             return output + error.Result;
         }
+    }
+
+    /// <summary>
+    /// A first launch: the consent accepted, a second for the intro to load the garage; then the
+    /// commands.
+    /// </summary>
+    public static string InGarage(string dataDir, params string[] commands)
+    {
+        return Run(dataDir, new[] { "press AcceptButton", "seconds 1" }.Concat(commands).ToArray());
+    }
+
+    /// <summary>
+    /// The output of each `show`, in order.
+    /// </summary>
+    public static string[] Shows(string output)
+    {
+        return output.Split("\nscene: ").Skip(1).ToArray();
     }
 }

@@ -16,13 +16,12 @@ public class RaceTests
     }
 
     /// <summary>
-    /// A new user: consent, the garage commands, Play, single player, then the race commands.
+    /// A new user: the garage commands, Play, single player, then the race commands.
     /// </summary>
     private static string Drive(string[] garage, params string[] race)
     {
-        var start = new[] { "frames 1", "press AcceptButton", "frames 200" };
         var play = new[] { "press PlayButton", "press GameModeSinglePlayerButton", "press PlayButton", "frames 10" };
-        return PlayerRun.Run(PlayerRun.NewDataDir(), start.Concat(garage).Concat(play).Concat(race).ToArray());
+        return PlayerRun.InGarage(PlayerRun.NewDataDir(), garage.Concat(play).Concat(race).ToArray());
     }
 
     /// <summary>
@@ -99,15 +98,15 @@ public class RaceTests
     {
         var output = Race("seconds 4", "keydown UpArrow", "seconds 8", "show", "press WatchVideoWidgetWatchButton", "seconds 1.5",
             "show", "seconds 10", "show");
-        var shows = output.Split("\nscene: ");
-        Assert.Contains("BrokenGlass", shows[1]);
-        Assert.Contains("WatchVideoWidgetWatchButton", shows[1]);
+        var shows = PlayerRun.Shows(output);
+        Assert.Contains("BrokenGlass", shows[0]);
+        Assert.Contains("WatchVideoWidgetWatchButton", shows[0]);
         Assert.Contains("ad: rewarded video", output);
-        Assert.DoesNotContain("BrokenGlass", shows[2]);
+        Assert.DoesNotContain("BrokenGlass", shows[1]);
         Assert.True(Number(output, "z", 1) > Number(output, "z", 0), output);
-        Assert.Contains("BrokenGlass", shows[3]);
-        Assert.Contains("FinishedWidgetRestartButton", shows[3]);
-        Assert.DoesNotContain("WatchVideoWidget", shows[3]);
+        Assert.Contains("BrokenGlass", shows[2]);
+        Assert.Contains("FinishedWidgetRestartButton", shows[2]);
+        Assert.DoesNotContain("WatchVideoWidget", shows[2]);
     }
 
     [Fact]
@@ -134,6 +133,7 @@ public class RaceRuleTests
 {
     static RaceRuleTests()
     {
+        // First EngineCollection's own static constructor: PLAYER_DATA names a new folder.
         EngineCollection.Frames(0);
         Engine.RegisterScene("empty", () => { });
         Engine.RegisterScene("road1", Road1Scene.Build);
@@ -141,7 +141,7 @@ public class RaceRuleTests
 
     private static void Run(float seconds)
     {
-        EngineCollection.Frames((int)Math.Round(seconds / 0.02f));
+        EngineCollection.Frames((int)Math.Round(seconds / Time.fixedDeltaTime));
     }
 
     private static VehicleControl NewCar(bool automatic)
@@ -337,19 +337,5 @@ public class RaceRuleTests
 
         AdmobHandler.NextVideoUnrewarded = false;
         Engine.LoadFirstScene("empty");
-    }
-
-    [Fact]
-    public void VariantsCarryTheTrackAndRefuseOtherProtocols()
-    {
-        foreach (var track in new[] { "road1", "s", "t1" })
-        {
-            uint variant = GameManager.GenerateMultiplayerVariant(track);
-            Assert.InRange(variant, 1u, 1023u);
-            Assert.True(GameManager.IsVariantSupportedProtocol(variant));
-            Assert.Equal(track, GameManager.ExtractTrackNameFromVariant(variant));
-        }
-
-        Assert.False(GameManager.IsVariantSupportedProtocol(GameManager.GenerateMultiplayerVariant("road1") + 100));
     }
 }

@@ -43,7 +43,7 @@ public class StartTests
     public void SettingsAreSavedEncodedLoadedOnTheNextLaunchAndMalformedValuesFallBackToDefaults()
     {
         var data = PlayerRun.NewDataDir();
-        PlayerRun.Run(data, "press AcceptButton", "seconds 1", "press AddMoneyButton", "press WidgetYesNoButtonYes", "frames 3");
+        PlayerRun.InGarage(data, "press AddMoneyButton", "press WidgetYesNoButtonYes", "frames 3");
         var prefs = Path.Combine(data, "playerprefs.txt");
         var lines = File.ReadAllLines(prefs);
         Assert.DoesNotContain(lines, l => l.EndsWith("\t1250") || l.EndsWith("\tG6"));

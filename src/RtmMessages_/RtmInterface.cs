@@ -72,15 +72,7 @@ public abstract class RtmInterface
     public abstract void LeaveRoom();
     public abstract void QuickMatch1v1(uint variant);
     public abstract void InviteFriends1v1(uint variant);
-    public abstract void SendToAll(bool reliable, RtmMessages_.Message message, byte targetViewId);
-    /// <summary>
-    /// A message sent with no view goes to NoViews, where NoViewMessageReceivedEvent hears it.
-    /// </summary>
-    public void SendToAll(bool reliable, RtmMessages_.Message message)
-    {
-        SendToAll(reliable, message, (byte)RtmView.EnViewId.NoViews);
-    }
-
+    public abstract void SendToAll(bool reliable, RtmMessages_.Message message, byte targetViewId = (byte)RtmView.EnViewId.NoViews);
     public abstract void SendToParticipant(bool reliable, string participantId, RtmMessages_.Message message, byte targetViewId);
     public abstract void SaveToCloud();
     public abstract void IncrementAchievementBySteps(string achievementID, int steps);

@@ -19,7 +19,7 @@ namespace GooglePlayGames.BasicApi
 
     public enum DataSource
     {
-        ReadCacheOrNetwork, ReadNetworkOnly
+        ReadNetworkOnly
     }
 
     /// <summary>
@@ -56,17 +56,17 @@ namespace GooglePlayGames.BasicApi.SavedGame
 {
     public enum SavedGameRequestStatus
     {
-        Success, AuthenticationError, InternalError
+        Success, AuthenticationError
     }
 
     public enum SelectUIStatus
     {
-        SavedGameSelected, UserClosedUI
+        SavedGameSelected
     }
 
     public enum ConflictResolutionStrategy
     {
-        UseLongestPlaytime, UseOriginal, UseUnmerged
+        UseUnmerged
     }
 
     public interface ISavedGameMetadata

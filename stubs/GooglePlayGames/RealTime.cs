@@ -170,7 +170,7 @@ namespace GooglePlayGames
         /// <summary>
         /// The pending room connects with the opponent; participants are sorted by id.
         /// </summary>
-        public static bool Join(string name, string id = "p2")
+        public static bool Join(string name, string id)
         {
             RealTimeMultiplayerListener listener = Listener(false);
             if (null == listener)

@@ -23,7 +23,7 @@ namespace UnityEngine
             }
         }
 
-        public static string loadedLevelName => SceneManager.GetActiveScene().name;
+        public static string loadedLevelName => Engine.SceneName;
 
         public static void OpenURL(string url)
         {

@@ -88,17 +88,12 @@ namespace UnityEngine
             return c;
         }
 
-        internal static void StopCoroutines(Predicate<Coroutine> match)
-        {
-            mCoroutines.FindAll(match).ForEach(c => c.mDone = true);
-        }
-
         /// <summary>
         /// Coroutines end when their behaviour is destroyed or its object stops being active.
         /// </summary>
         private static void StopDeadCoroutines()
         {
-            StopCoroutines(c => !c.mOwner || !c.mOwner.gameObject.IsLive);
+            mCoroutines.FindAll(c => !c.mOwner || !c.mOwner.gameObject.IsLive).ForEach(c => c.mDone = true);
         }
 
         /// <summary>

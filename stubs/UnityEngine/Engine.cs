@@ -18,8 +18,7 @@ namespace UnityEngine
     {
         private static readonly Dictionary<string, Action> mScenes = new Dictionary<string, Action>();
         private static readonly Dictionary<(Type, string), MethodInfo> mMethods = new Dictionary<(Type, string), MethodInfo>();
-        private static readonly List<(Object, double)> mDelayed = new List<(Object, double)>();
-        private static readonly List<Object> mDoomed = new List<Object>();
+        private static readonly List<(Object, double)> mDoomed = new List<(Object, double)>();
         private static List<Action> mPosted = new List<Action>();
         private static bool mBuilding;
         private static string mNextScene;
@@ -137,13 +136,15 @@ namespace UnityEngine
                 }
             }
             RunCoroutines(true);
-            mDoomed.AddRange(mDelayed.FindAll(d => Time.mTime >= d.Item2 - 1e-5).ConvertAll(d => d.Item1));
-            mDelayed.RemoveAll(d => Time.mTime >= d.Item2 - 1e-5);
-            while (mDoomed.Count > 0)
+            // What an OnDestroy destroys joins this loop.
+            for (int i = 0; i < mDoomed.Count; i++)
             {
-                Object o = mDoomed[0];
-                mDoomed.RemoveAt(0);
-                Kill(o);
+                (Object o, double due) = mDoomed[i];
+                if (Time.mTime >= due - 1e-5)
+                {
+                    mDoomed.RemoveAt(i--);
+                    Kill(o);
+                }
             }
             SwitchScene();
         }
@@ -220,19 +221,15 @@ namespace UnityEngine
             Print("scene " + name);
         }
 
+        /// <summary>
+        /// Killed at the end of the frame in which t seconds of game time have passed (this
+        /// frame when t is 0).
+        /// </summary>
         internal static void Destroy(Object obj, float t)
         {
-            if (null == (object)obj)
+            if (null != (object)obj)
             {
-                return;
-            }
-            if (t > 0)
-            {
-                mDelayed.Add((obj, Time.mTime + t));
-            }
-            else
-            {
-                mDoomed.Add(obj);
+                mDoomed.Add((obj, Time.mTime + t));
             }
         }
 
@@ -301,19 +298,9 @@ namespace UnityEngine
         /// </summary>
         internal static void AwakeTree(GameObject go)
         {
-            if (!mBuilding && go.IsLive)
+            foreach (MonoBehaviour b in go.GetComponentsInChildren<MonoBehaviour>())
             {
-                foreach (Component c in go.mComponents.ToArray())
-                {
-                    if (c is MonoBehaviour b)
-                    {
-                        Awaken(b);
-                    }
-                }
-                foreach (Transform child in go.transform.mChildren.ToArray())
-                {
-                    AwakeTree(child.gameObject);
-                }
+                Awaken(b);
             }
         }
 

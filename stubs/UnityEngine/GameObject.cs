@@ -121,19 +121,6 @@ namespace UnityEngine
             }
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (Transform t = transform; null != t; t = t.mParent)
-            {
-                T c = t.gameObject.GetComponent<T>();
-                if (null != c)
-                {
-                    return c;
-                }
-            }
-            return default;
-        }
-
         /// <summary>
         /// Calls the named method (public or not) with value on every behaviour of this object that
         /// has one; an inactive object gets nothing.

@@ -35,11 +35,6 @@ namespace UnityEngine
         {
             return mGameObject.GetComponentsInChildren<T>(includeInactive);
         }
-
-        public T GetComponentInParent<T>()
-        {
-            return mGameObject.GetComponentInParent<T>();
-        }
     }
 
     /// <summary>

@@ -32,7 +32,7 @@ namespace UnityEngine
     {
         private static readonly List<TouchScreenKeyboard> mOpen = new List<TouchScreenKeyboard>();
 
-        public string text { get; set; }
+        public string text { get; private set; }
 
         public bool done { get; private set; }
 
@@ -70,7 +70,7 @@ namespace UnityEngine
         private readonly string mName;
         private readonly List<string> mCalls = new List<string>();
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             mName = className;
         }

@@ -5,38 +5,20 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public struct Bounds
-    {
-        public Bounds(Vector3 center, Vector3 size)
-        {
-            this.center = center;
-            this.size = size;
-        }
-
-        public Vector3 center { get; set; }
-
-        public Vector3 size { get; set; }
-
-        public Vector3 extents => size * 0.5f;
-    }
-
     public class Collider : Component
     {
         public bool enabled = true;
         public bool isTrigger;
-
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
     }
 
     /// <summary>
-    /// World box: centre at position + center, size times lossyScale, rotation ignored.
+    /// World box: centred on the position, size times lossyScale, rotation ignored.
     /// </summary>
     public class BoxCollider : Collider
     {
-        public Vector3 center;
         public Vector3 size = Vector3.one;
 
-        public Bounds bounds => new Bounds(transform.position + center, Vector3.Scale(size, transform.lossyScale));
+        internal Vector3 HalfSize => Vector3.Scale(size, transform.lossyScale) * 0.5f;
     }
 
     public class Rigidbody : Component
@@ -51,12 +33,10 @@ namespace UnityEngine
     {
         internal Collision(Collider other)
         {
-            collider = other;
+            gameObject = other.gameObject;
         }
 
-        public Collider collider { get; }
-
-        public GameObject gameObject => collider.gameObject;
+        public GameObject gameObject { get; }
     }
 
     public static partial class Engine
@@ -66,7 +46,7 @@ namespace UnityEngine
         /// <summary>
         /// Enabled box colliders on live objects of different root hierarchies that overlap: on
         /// the first step OnCollisionEnter, then OnCollisionStay, or OnTriggerEnter once when one
-        /// is a trigger; to both objects (and their rigidbody's object).
+        /// is a trigger; to both objects.
         /// </summary>
         private static void Overlaps()
         {
@@ -88,10 +68,8 @@ namespace UnityEngine
                 {
                     BoxCollider a = boxes[i];
                     BoxCollider b = boxes[j];
-                    Bounds ab = a.bounds;
-                    Bounds bb = b.bounds;
-                    Vector3 gap = ab.center - bb.center;
-                    Vector3 reach = ab.extents + bb.extents;
+                    Vector3 gap = a.transform.position - b.transform.position;
+                    Vector3 reach = a.HalfSize + b.HalfSize;
                     if (a.transform.root == b.transform.root || Math.Abs(gap.x) >= reach.x || Math.Abs(gap.y) >= reach.y || Math.Abs(gap.z) >= reach.z)
                     {
                         continue;
@@ -103,29 +81,19 @@ namespace UnityEngine
                     {
                         if (!stay)
                         {
-                            Touch(a, "OnTriggerEnter", b);
-                            Touch(b, "OnTriggerEnter", a);
+                            a.gameObject.SendMessage("OnTriggerEnter", b);
+                            b.gameObject.SendMessage("OnTriggerEnter", a);
                         }
                     }
                     else
                     {
                         string message = stay ? "OnCollisionStay" : "OnCollisionEnter";
-                        Touch(a, message, new Collision(b));
-                        Touch(b, message, new Collision(a));
+                        a.gameObject.SendMessage(message, new Collision(b));
+                        b.gameObject.SendMessage(message, new Collision(a));
                     }
                 }
             }
             mContacts = contacts;
-        }
-
-        private static void Touch(Collider self, string message, object argument)
-        {
-            self.gameObject.SendMessage(message, argument);
-            Rigidbody body = self.attachedRigidbody;
-            if (null != body && body.gameObject != self.gameObject)
-            {
-                body.gameObject.SendMessage(message, argument);
-            }
         }
     }
 }

@@ -188,8 +188,7 @@ namespace UnityEngine
     }
 
     /// <summary>
-    /// Matrices and flags only. The projection is a 60 degree perspective until set; the
-    /// world-to-camera matrix follows the transform until set.
+    /// Matrices and flags only. The projection is a 60 degree perspective until set.
     /// </summary>
     public class Camera : Behaviour
     {
@@ -218,7 +217,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The view matrix always follows the transform here, so there is nothing to reset.
+        /// No world-to-camera matrix is ever set here, so there is nothing to reset.
         /// </summary>
         public void ResetWorldToCameraMatrix()
         {

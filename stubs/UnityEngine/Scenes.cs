@@ -1,4 +1,4 @@
-// Stand-in for Unity's scene loading (SceneManager, Scene, AsyncOperation), written for this
+// Stand-in for Unity's scene loading (SceneManager, AsyncOperation), written for this
 // project: scenes are the player's registered builders, switched by the Engine.
 namespace UnityEngine
 {
@@ -15,11 +15,6 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public string name { get; internal set; }
-    }
-
     /// <summary>
     /// Switches at the end of the frame; the old scene's objects are destroyed.
     /// </summary>
@@ -33,11 +28,6 @@ namespace UnityEngine.SceneManagement
         public static AsyncOperation LoadSceneAsync(string sceneName)
         {
             return Engine.RequestScene(sceneName, true);
-        }
-
-        public static Scene GetActiveScene()
-        {
-            return new Scene { name = Engine.SceneName };
         }
     }
 }
