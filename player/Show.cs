@@ -10,6 +10,7 @@ public static class Show
     public static void Print()
     {
         Engine.Print("scene: " + Application.loadedLevelName);
+        SceneBuilder.Panels.RemoveAll(panel => !panel);
         foreach (var go in Engine.SceneObjects)
         {
             if (!go || !go.activeInHierarchy)

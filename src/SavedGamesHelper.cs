@@ -38,7 +38,7 @@ public static class SavedGamesHelper
     }
 
     /// <summary>
-    /// Empty or unreadable bytes mean an empty slot: no cloud data, zero money and cars.
+    /// Empty, short or malformed bytes mean an empty slot: no cloud data, zero money and cars.
     /// </summary>
     public static void Deserialize(byte[] data)
     {
@@ -71,6 +71,9 @@ public static class SavedGamesHelper
             }
         }
         catch (IOException)
+        {
+        }
+        catch (FormatException)
         {
         }
     }

@@ -108,6 +108,14 @@ public class RoomTests
         EngineCollection.Frames(3);
         Assert.True(written && loaded);
         Assert.Equal(4321, SavedGamesHelper.CloudMoney);
+
+        var bytes = SavedGamesHelper.Serialize();
+        foreach (var bad in new[] { new byte[0], bytes[..6], new byte[] { 1, 0, 0, 0, 255, 255, 255, 255, 255, 255 } })
+        {
+            SavedGamesHelper.Deserialize(bad);
+            Assert.False(SavedGamesHelper.HasCloudData);
+            Assert.Equal(0, SavedGamesHelper.CloudMoney + SavedGamesHelper.CloudCarCount);
+        }
     }
 }
 
