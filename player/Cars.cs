@@ -50,18 +50,19 @@ public static class Cars
                     {
                         case UpgradeManager.EnUpgradeType.Speed:
                             pack.SpeedScore = score;
-                            pack.BaseSpeedMs = 35f + 3f * level;
+                            pack.BaseSpeedMs = SpeedMs(score);
                             break;
                         case UpgradeManager.EnUpgradeType.Handling:
                             pack.HandlingScore = score;
-                            pack.HandlingFactor = 1f + 0.2f * level;
+                            pack.HandlingFactor = HandlingFactor(score);
                             break;
                         case UpgradeManager.EnUpgradeType.Braking:
                             pack.BrakingScore = score;
-                            pack.DeaccelerationBrakeMs = 15f + 3f * level;
+                            pack.DeaccelerationBrakeMs = BrakeMs(score);
                             break;
                         default:
                             pack.NitroScore = score;
+                            pack.NitroCapacity = NitroCapacity(score);
                             break;
                     }
                 }
@@ -83,10 +84,59 @@ public static class Cars
         car.Price = Prices[index];
         car.SpeedScore = car.HandlingScore = car.BrakingScore = BaseScores[index];
         car.NitroScore = BaseScores[index] - 0.2f;
+        control.BaseSpeedMs = SpeedMs(car.SpeedScore);
+        control.HandlingFactor = HandlingFactor(car.HandlingScore);
+        control.DeaccelerationBrakeMs = BrakeMs(car.BrakingScore);
+        control.NitroCapacity = NitroCapacity(car.NitroScore);
         SceneBuilder.Fill(car);
         SceneBuilder.Fill(control);
+
+        // The cockpit's gauges, the speed read-out, the mirror and the shadow ride in the in-game car.
+        Transform cockpit = car.InGameCar.transform;
+        car.IndicatorSpeed.transform.parent = cockpit;
+        car.IndicatorEngineRPM.transform.parent = cockpit;
+        car.MirrorCam.transform.parent = cockpit;
+        car.IndicatorSpeed.MaxValue = 400f;
+        car.IndicatorEngineRPM.MaxValue = control.MaxRpm;
+        car.IndicatorEngineRPM.CalculationV2 = true;
+        var lcd = car.IndicatorSpeed.gameObject.AddComponent<IndicatorLcd>();
+        lcd.ValueSupplier = car.IndicatorSpeed;
+        lcd.Label = SceneBuilder.Placeholder("SpeedLcd", typeof(UILabel), cockpit).GetComponent<UILabel>();
+        car.MirrorCam.gameObject.AddComponent<InvertCamera>().FlipHorizontal = true;
+        var shadow = SceneBuilder.Placeholder("Shadow", typeof(PositionFixer), cockpit);
+        var position = shadow.GetComponent<PositionFixer>();
+        position.Target = go.transform;
+        position.WorkOnLocalPosition = false;
+        position.FixX = position.FixZ = true;
+        shadow.AddComponent<RotationFixer>().Target = go.transform;
+
         Engine.MarkPrefab(go);
         return go;
+    }
+
+    /// <summary>
+    /// The tuning that a score gives, to the stock cars and the packs alike: a stock G6 (0.45, nitro
+    /// 0.25) keeps VehicleControl's defaults, and each 0.1 of score adds 3 m/s at 1000 rpm, 0.2 of
+    /// handling, 3 m/s of braking a second and 20 of nitro.
+    /// </summary>
+    private static float SpeedMs(float score)
+    {
+        return 30f * score + 21.5f;
+    }
+
+    private static float HandlingFactor(float score)
+    {
+        return 2f * score + 0.1f;
+    }
+
+    private static float BrakeMs(float score)
+    {
+        return 30f * score + 1.5f;
+    }
+
+    private static float NitroCapacity(float score)
+    {
+        return 200f * score + 50f;
     }
 
     private static GameObject BuildNetCar(string name)

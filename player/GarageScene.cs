@@ -58,6 +58,13 @@ public static class GarageScene
         gui.FPS.AddComponent<UILabel>();
         gui.FPS.AddComponent<HudFps>();
 
+        // The garage starts in single player and a random match, so their buttons start highlighted.
+        foreach (UISprite button in new[] { gui.GameModeSinglePlayerButton, gui.MultiplayerRandomButton })
+        {
+            button.color = Color.green;
+            button.spriteName = "FlatBold";
+        }
+
         SceneBuilder.Group(gui.transform, Groups);
 
         SceneBuilder.Hide("WidgetYesNo", "WarningWidget", "QuitWidget", "RateWidgetNon", "OptionsWidget",

@@ -55,12 +55,31 @@ public static class Road1Scene
         Cars.BuildUpgrades();
     }
 
+    /// <summary>
+    /// A traffic car built of a body and a cabin, which its MeshCombiner merges into one mesh.
+    /// </summary>
     private static GameObject TrafficCar(string name, Vector3 size)
     {
         GameObject go = new GameObject(name);
         go.AddComponent<BoxCollider>().size = size;
-        go.AddComponent<MeshRenderer>();
+        go.AddComponent<MeshCombiner>();
+        Part("Body", go.transform, size);
+        Part("Cabin", go.transform, Vector3.Scale(size, new Vector3(1f, 0.5f, 0.5f)));
         Engine.MarkPrefab(go);
         return go;
+    }
+
+    /// <summary>
+    /// A blank box mesh of that size: its eight corners.
+    /// </summary>
+    private static void Part(string name, Transform parent, Vector3 size)
+    {
+        var corners = new Vector3[8];
+        for (int i = 0; i < corners.Length; i++)
+        {
+            corners[i] = Vector3.Scale(size, new Vector3((i & 1) - 0.5f, (i >> 1 & 1) - 0.5f, (i >> 2) - 0.5f));
+        }
+
+        SceneBuilder.Placeholder(name, typeof(MeshFilter), parent).GetComponent<MeshFilter>().sharedMesh = new Mesh { vertices = corners };
     }
 }

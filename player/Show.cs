@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The `show` command: what the screen holds now. Each active label as `NAME: text`, each active
-/// widget with its colour and width (a minimap car with its place), each open panel, and each car's
-/// position and speed (the opponent's with its view id and colour).
+/// widget with its colour and width (a minimap car with its place), each open panel, each car's
+/// position and speed (the opponent's with its view id and colour), each traffic car's place and
+/// mesh, each gauge, the mirror camera and each follower.
 /// </summary>
 public static class Show
 {
@@ -61,12 +62,36 @@ public static class Show
                 Engine.Print(string.Format("opponent {0} view={1} x={2} z={3} color={4}", go.name, go.GetComponent<RtmView>().ViewId,
                     Number(go.transform.position.x), Number(go.transform.position.z), Hex(remote.BodyRenderer.materials[remote.BodyRendererColorMaterialIndex].color)));
             }
-            else if (go.name.StartsWith("Traffic") && null != GameManager.Instance)
+            else if (null != go.GetComponent<MeshCombiner>())
             {
-                var moving = GameManager.Instance.RaceState == GameManager.EnRaceState.Running && Time.timeScale > 0f;
-                Engine.Print(string.Format("traffic {0} x={1} z={2} kmh={3}", go.name, Number(go.transform.position.x),
-                    Number(go.transform.position.z), Number(moving ? GameManager.Instance.TrafficSpeedMs * 3.6f : 0f)));
+                Engine.Print(string.Format("traffic {0} x={1} z={2} vertices={3}", go.name, Number(go.transform.position.x),
+                    Number(go.transform.position.z), go.GetComponent<MeshFilter>().sharedMesh?.vertices.Length ?? 0));
             }
+
+            PrintSceneScripts(go);
+        }
+    }
+
+    /// <summary>
+    /// What a gauge, the mirror camera and a follower do: the needle's angle, the flip, the place.
+    /// </summary>
+    private static void PrintSceneScripts(GameObject go)
+    {
+        var gauge = go.GetComponent<Indicator>();
+        var follower = go.GetComponent<PositionFixer>();
+        if (null != gauge)
+        {
+            Engine.Print(string.Format("gauge {0} value={1} needle={2}", go.name, Number(gauge.Value), Number(gauge.Needle.localEulerAngles.z)));
+        }
+        else if (null != go.GetComponent<InvertCamera>())
+        {
+            Engine.Print("camera " + go.name + " flipped=" + (go.GetComponent<Camera>().projectionMatrix.m00 < 0f ? "yes" : "no"));
+        }
+        else if (null != follower)
+        {
+            var angles = go.transform.eulerAngles;
+            Engine.Print(string.Format("follower {0} x={1} y={2} z={3} rotation={4},{5},{6}", go.name, Number(go.transform.position.x),
+                Number(go.transform.position.y), Number(go.transform.position.z), Number(angles.x), Number(angles.y), Number(angles.z)));
         }
     }
 

@@ -248,10 +248,6 @@ public class GameManager : MonoBehaviour
     private void OnDestroy()
     {
         Time.timeScale = 1f;
-        if (GameMode == EnGameMode.Multi)
-        {
-            NetworkUtils.ResetMatchStartValues();
-        }
     }
 
     /// <summary>

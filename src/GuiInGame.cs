@@ -636,6 +636,7 @@ public class GuiInGame : MonoBehaviour {
             if (NetworkUtils.UserWantsRaceAgain &&
                 NetworkUtils.OpponentWantsRaceAgain)
             {
+                NetworkUtils.ResetMatchStartValues();
                 RestartRace();
             }
         }

@@ -34,6 +34,7 @@ public static class NetworkUtils
     {
         if (success)
         {
+            ResetMatchStartValues();
             User = Rtm.ParticipantSelf;
 
             // With fewer than two participants, IamLeader and Opponent keep their previous values.

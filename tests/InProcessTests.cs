@@ -178,25 +178,14 @@ public class SceneScriptTests
     }
 
     [Fact]
-    public void InvertCameraMirrorsOnlyWhileItRenders()
-    {
-        var camera = Make<Camera>("mirror");
-        var plain = camera.projectionMatrix.m00;
-        camera.gameObject.AddComponent<InvertCamera>().FlipHorizontal = true;
-        EngineCollection.Frames(1);
-
-        Assert.Equal(-plain, camera.projectionMatrix.m00, 4);
-        Assert.False(GL.invertCulling);
-    }
-
-    [Fact]
     public void MeshCombinerMergesTheChildrenIntoItsOwnMesh()
     {
         var parent = new GameObject("combined");
         parent.AddComponent<MeshCombiner>();
+        GameObject child = null;
         for (int i = 1; i <= 2; i++)
         {
-            var child = new GameObject("part" + i);
+            child = new GameObject("part" + i);
             child.transform.parent = parent.transform;
             child.transform.localPosition = new Vector3(i, 0, 0);
             child.AddComponent<MeshFilter>().sharedMesh = new Mesh { vertices = new[] { Vector3.zero, Vector3.up } };
@@ -206,7 +195,7 @@ public class SceneScriptTests
         var vertices = parent.GetComponent<MeshFilter>().mesh.vertices;
         Assert.Equal(new[] { Vector3.right, new Vector3(1, 1, 0), new Vector3(2, 0, 0), new Vector3(2, 1, 0) }, vertices);
         Assert.True(parent.activeSelf);
-        Assert.False(parent.transform.GetChild(0).gameObject.activeSelf);
+        Assert.False(child.activeSelf);
     }
 
     [Fact]

@@ -130,6 +130,16 @@ public class OnlineTests
     }
 
     [Fact]
+    public void RaceAgainKeepsTheOpponentsSetupThatArrivesDuringTheReload()
+    {
+        var output = Race(ToTheFinish.Concat(new[] { "peer info 1 1", "press MultiplayerFinishedWidgetRaceAgainButton", "peer ready MI",
+            "seconds 6", "show" }).ToArray());
+        var show = PlayerRun.Shows(output).Single();
+        Assert.Contains("opponent MI view=2 x=-1.5 z=-700", show);
+        Assert.DoesNotContain("MultiplayerReadyWidget", show);
+    }
+
+    [Fact]
     public void TheLowerFinishTimeWinsWhoeverFinishedFirst()
     {
         var lost = Race(new[] { "peer finish 5 100" }.Concat(ToTheFinish).Concat(new[] { "show" }).ToArray());

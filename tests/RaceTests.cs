@@ -40,15 +40,18 @@ public class RaceTests
     [Fact]
     public void Job16TheUpgradedCarWaitsOnTheStartLineThroughTheCountdown()
     {
-        var garage = new[] { "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "press OptionsButton",
-            "press OptionsWidgetTransmissionButton", "press OptionsWidgetCloseButton" };
-        var output = Drive(garage, "show", "seconds 1", "show", "seconds 1", "show", "seconds 2.1", "hold GasButton", "seconds 6", "show");
+        var garage = new[] { "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "press UpgradeNitroButton", "press WidgetYesNoButtonYes",
+            "press OptionsButton", "press OptionsWidgetTransmissionButton", "press OptionsWidgetCloseButton" };
+        var output = Drive(garage, "show", "seconds 1", "show", "seconds 1", "show", "seconds 2.1", "hold GasButton", "seconds 6", "keydown N",
+            "seconds 2", "show");
         Assert.Contains("car G6 x=1.5 z=-700 kmh=0 gear=1 color=#FFFFFFFF", output);
         Assert.Contains("LicensePlateLabel: Player", output);
         Assert.Contains("traffic Traffic0 x=-4.5", output);
         Assert.Equal(new[] { "3", "2" }, Values(output, "CountdownLabel"));
         // The speed upgrade lifts first gear's top speed from 81 to 88 km/h.
         Assert.Equal("88 / 1", Values(output, "SpeedLabel").Last());
+        // Two seconds of nitro take 50 of the upgraded 160, so the bar (full at 100) stays full.
+        Assert.Contains("NitroFillSprite #FFFFFFFF w=100\n", PlayerRun.Shows(output).Last());
     }
 
     [Fact]
@@ -67,6 +70,35 @@ public class RaceTests
         Assert.True(int.Parse(speeds[2][0]) < int.Parse(speeds[1][0]) - 40, output);
         Assert.Contains("ShiftUpButton", output);
         Assert.Equal("3", speeds[3][1]);
+    }
+
+    [Fact]
+    public void Job31TheGaugesTheLcdTheMirrorTheShadowAndTheTrafficMeshWorkInTheRace()
+    {
+        var shows = PlayerRun.Shows(Race("seconds 4", "hold GasButton", "seconds 3", "show", "seconds 3", "show"));
+        var speed = shows.Select(show => Gauge(show, "IndicatorSpeed")).ToList();
+        var rpm = shows.Select(show => Gauge(show, "IndicatorEngineRPM")).ToList();
+        // The classic speed needle turns from 120 at rest back through 0 to 240; the rpm needle
+        // (CalculationV2) from 360 at rest down to 120 at MaxRpm.
+        Assert.True(speed[0][0] < speed[1][0] && speed[1][1] < speed[0][1] && speed[0][1] < 120f, string.Join("", shows));
+        Assert.True(rpm[0][0] != rpm[1][0] && rpm.All(g => g[0] <= 7000f && g[1] >= 120f && g[1] < 360f), string.Join("", shows));
+        foreach (var show in shows)
+        {
+            Assert.InRange(float.Parse(Values(show, "SpeedLcd").Single()), Gauge(show, "IndicatorSpeed")[0] - 2f, Gauge(show, "IndicatorSpeed")[0]);
+            Assert.Contains("camera MirrorCam flipped=yes", show);
+            var car = Regex.Match(show, "car G6 x=(\\S+) z=(\\S+)");
+            Assert.Contains("follower Shadow x=" + car.Groups[1].Value + " y=0 z=" + car.Groups[2].Value + " rotation=0,0,0", show);
+            Assert.Matches("traffic Traffic0 x=\\S+ z=\\S+ vertices=16", show);
+        }
+    }
+
+    /// <summary>
+    /// A gauge's value and needle angle in one show.
+    /// </summary>
+    private static float[] Gauge(string show, string name)
+    {
+        var match = Regex.Match(show, "gauge " + name + " value=(\\S+) needle=(\\S+)");
+        return new[] { float.Parse(match.Groups[1].Value), float.Parse(match.Groups[2].Value) };
     }
 
     [Fact]

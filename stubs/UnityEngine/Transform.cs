@@ -89,11 +89,6 @@ namespace UnityEngine
             localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
         }
 
-        public Transform GetChild(int index)
-        {
-            return mChildren[index];
-        }
-
         public Vector3 TransformPoint(Vector3 p)
         {
             Vector3 local = localPosition + localRotation * Vector3.Scale(localScale, p);
