@@ -233,8 +233,9 @@ public class GarageTests
         var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "press SignInOutSprite", "press PlayButton", "show",
             "press GameModeMultiplayerButton", "press PlayButton", "show", "key Escape", "press GameModeSinglePlayerButton", "show", "press PlayButton",
             "show", "frames 5");
-        var s = Shows(output).Skip(1).ToArray();
-        Assert.Contains("GameModeSinglePlayerButton #00FF00FF w=100 sprite=FlatBold", Shows(output)[0]);
+        var all = Shows(output);
+        var s = all.Skip(1).ToArray();
+        Assert.Contains("GameModeSinglePlayerButton #00FF00FF w=100 sprite=FlatBold", all[0]);
         Assert.Contains("WarningWidgetDescriptionLabel: In order to play online race, you must login to games services.", s[0]);
         Assert.Contains("GameModeMultiplayerButton #00FF00FF w=100 sprite=FlatBold", s[0]);
         Assert.DoesNotContain("WarningWidget", s[1]);

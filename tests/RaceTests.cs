@@ -82,9 +82,10 @@ public class RaceTests
         // (CalculationV2) from 360 at rest down to 120 at MaxRpm.
         Assert.True(speed[0][0] < speed[1][0] && speed[1][1] < speed[0][1] && speed[0][1] < 120f, string.Join("", shows));
         Assert.True(rpm[0][0] != rpm[1][0] && rpm.All(g => g[0] <= 7000f && g[1] >= 120f && g[1] < 360f), string.Join("", shows));
-        foreach (var show in shows)
+        for (int i = 0; i < shows.Length; i++)
         {
-            Assert.InRange(float.Parse(Values(show, "SpeedLcd").Single()), Gauge(show, "IndicatorSpeed")[0] - 2f, Gauge(show, "IndicatorSpeed")[0]);
+            var show = shows[i];
+            Assert.InRange(float.Parse(Values(show, "SpeedLcd").Single()), speed[i][0] - 2f, speed[i][0]);
             Assert.Contains("camera MirrorCam flipped=yes", show);
             var car = Regex.Match(show, "car G6 x=(\\S+) z=(\\S+)");
             Assert.Contains("follower Shadow x=" + car.Groups[1].Value + " y=0 z=" + car.Groups[2].Value + " rotation=0,0,0", show);
