@@ -1533,8 +1533,9 @@ public class GuiInGame : MonoBehaviour {
 
     /// <summary>
     /// Waiting for the end of the frame lets the capture include the finished UI. The destination
-    /// uses the same file name under persistentDataPath. The flag is cleared once the share
-    /// activity has been started.
+    /// uses the same file name under persistentDataPath. The capture is written after its frame, so
+    /// an earlier file is removed first and the share waits until the new one exists. The flag is
+    /// cleared once the share activity has been started.
     /// </summary>
     public IEnumerator ShareScreenshot() {
         mIsProcessingScreenshotShare = true;
@@ -1542,8 +1543,13 @@ public class GuiInGame : MonoBehaviour {
         yield return new WaitForEndOfFrame();
 
         string filename = "racing-screenshot.png";
-        ScreenCapture.CaptureScreenshot(filename);
         string destination = System.IO.Path.Combine(Application.persistentDataPath, filename);
+        System.IO.File.Delete(destination);
+        ScreenCapture.CaptureScreenshot(filename);
+        while (false == System.IO.File.Exists(destination))
+        {
+            yield return null;
+        }
 
         AndroidJavaClass intentClass = new AndroidJavaClass("android.content.Intent");
         AndroidJavaObject intentObject = new AndroidJavaObject("android.content.Intent");
@@ -1555,7 +1561,7 @@ public class GuiInGame : MonoBehaviour {
         intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_STREAM"), uriObject);
         intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_SUBJECT"), "Racing Online");
         intentObject.Call<AndroidJavaObject>("putExtra", intentClass.GetStatic<string>("EXTRA_TEXT"), "https://play.google.com/store/apps/details?id=com.calralio.racing");
-        intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+        intentObject.Call<AndroidJavaObject>("setType", "image/png");
 
         AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");      
         AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject> ("currentActivity");

@@ -29,6 +29,12 @@ public class HudFps : MonoBehaviour
     // Update is called once per frame
     void Update()
     {
+        // A paused game (timeScale 0) has no frame time to measure.
+        if (0 == Time.deltaTime)
+        {
+            return;
+        }
+
         timeleft -= Time.deltaTime;
         // Each frame adds its own rate scaled by timeScale, so the label shows the mean of
         // per-frame rates. For example, frames of 0.02 s and 0.04 s give (50 + 25) / 2 = 37.5.

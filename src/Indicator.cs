@@ -54,7 +54,7 @@ public class Indicator : MonoBehaviour
         {
             // With MinValue 0 and the defaults, Value 125 gives r = 0.5 and angle 0.5 * 240 - 120
             // = 0. The result is negated for Z.
-            var r = Mathf.Abs(Value) / mDiff + MinValue;
+            var r = (Value - MinValue) / mDiff;
             var angle = r * mDiffAngle + MinAngle;
             Needle.localEulerAngles = new Vector3(0, 0, -angle);
         }

@@ -333,7 +333,7 @@ public class RoarCar : MonoBehaviour {
 
     private void Start()
     {
-        mSteerRot = SteeringWheel.rotation;
+        mSteerRot = SteeringWheel.localRotation;
 
         if (null != GameManager.Instance)
         {
@@ -358,6 +358,7 @@ public class RoarCar : MonoBehaviour {
     {
         if (null != GameManager.Instance)
         {
+            GameManager.Instance.GameStateChanged -= OnGameStateChanged;
             GameManager.Instance.PreFinish -= OnPreFinish;
         }
     }

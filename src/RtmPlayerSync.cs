@@ -62,8 +62,8 @@ public class RtmPlayerSync : MonoBehaviour
         mEntity = GetComponentInChildren<NetEntity>();
         mView = GetComponent<RtmView>();
 
-        latestCorrectPos = mSyncTransform.position;
-        onUpdatePos = mSyncTransform.position;
+        latestCorrectPos = mSyncTransform.localPosition;
+        onUpdatePos = mSyncTransform.localPosition;
 
         latestCorrectRot = mSyncTransform.localRotation;
         onUpdateRot = mSyncTransform.localRotation;

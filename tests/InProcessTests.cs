@@ -50,12 +50,13 @@ public class RoomTests
         var rtm = NetworkUtils.Rtm;
         rtm.Connect();
         NetworkUtils.QuickMatch1v1(GameManager.GenerateMultiplayerVariant("road1"));
-        Assert.True(Peer.Join("Rival", "p0"));
+        Assert.True(Peer.Join("Rival", "Q0"));
         EngineCollection.Frames(1);
 
         Assert.True(rtm.IsAuthenticated());
-        Assert.Equal(new[] { "p0", "p1" }, rtm.GetSortedParticipantIdList());
-        Assert.Equal("p0", rtm.ParticipantLeader.Id);
+        // Ordinal order, as on every phone: capitals come first.
+        Assert.Equal(new[] { "Q0", "p1" }, rtm.GetSortedParticipantIdList());
+        Assert.Equal("Q0", rtm.ParticipantLeader.Id);
         Assert.False(NetworkUtils.IamLeader);
         Assert.Equal("Rival", NetworkUtils.Opponent.Name);
         Assert.Contains(sent, s => s.Item1 == null && s.Item2[0] == LicensePlate.MESSAGEID && s.Item2[1] == 255);
@@ -75,14 +76,14 @@ public class RoomTests
         Assert.True(NetworkUtils.OpponentIsReady);
         Assert.Equal("MI", NetworkUtils.OpponentCar);
 
-        rtm.SendToParticipant(true, "p0", new Info { Command = 1, Data = 1 }, (byte)RtmView.EnViewId.NoViews);
-        Assert.Equal("p0", sent[sent.Count - 1].Item1);
+        rtm.SendToParticipant(true, "Q0", new Info { Command = 1, Data = 1 }, (byte)RtmView.EnViewId.NoViews);
+        Assert.Equal("Q0", sent[sent.Count - 1].Item1);
 
         RtmParticipant left = null;
         rtm.ParticipantDisconnectedEvent += participant => left = participant;
         Peer.Leave();
         EngineCollection.Frames(1);
-        Assert.Equal("p0", left.Id);
+        Assert.Equal("Q0", left.Id);
         Assert.Single(rtm.Participants);
 
         var unlocked = false;
@@ -136,6 +137,10 @@ public class SceneScriptTests
         var classic = Make<Indicator>("classic");
         classic.Needle = new GameObject("needle1").transform;
         classic.Value = 250;
+        var fromFifty = Make<Indicator>("fromFifty");
+        fromFifty.Needle = new GameObject("needle3").transform;
+        fromFifty.MinValue = 50;
+        fromFifty.Value = 150;
         var v2 = Make<Indicator>("v2");
         v2.CalculationV2 = true;
         v2.Needle = new GameObject("needle2").transform;
@@ -146,6 +151,8 @@ public class SceneScriptTests
         EngineCollection.Frames(2);
 
         Assert.Equal(240f, classic.Needle.localEulerAngles.z, 2);
+        // Halfway from 50 to 250 points straight up.
+        Assert.Equal(0f, fromFifty.Needle.localEulerAngles.z, 2);
         Assert.Equal(240f, v2.Needle.localEulerAngles.z, 2);
         Assert.Equal("125", lcd.Label.text);
     }

@@ -151,7 +151,8 @@ public class RaceTests
         var money = int.Parse(Values(output, "FinishedWidgetMoneyLabel").Single());
         Assert.True(money > 500, output);
         Assert.Matches("social: score \\S+ " + Values(output, "FinishedWidgetScoreLabel").Single(), output);
-        Assert.Contains("share: ", output);
+        // The share starts only once the capture is written.
+        Assert.Contains("share: ", output.Substring(output.IndexOf("screenshot: racing-screenshot.png")));
         Assert.Contains("social: leaderboards", output);
         Assert.Contains("MoneyLabel: " + (750 + money), output);
     }

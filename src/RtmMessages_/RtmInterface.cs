@@ -215,7 +215,8 @@ public abstract class RtmInterface
     }
 
     /// <summary>
-    /// Sorted so that every client derives the same order from the same set of ids.
+    /// Sorted by ordinal comparison, so that every client derives the same order from the same set
+    /// of ids whatever its culture.
     /// </summary>
     public List<string> GetSortedParticipantIdList()
     {
@@ -226,7 +227,7 @@ public abstract class RtmInterface
             ids.Add(player.Id);
         }
 
-        ids.Sort();
+        ids.Sort(string.CompareOrdinal);
 
         return ids;
     }

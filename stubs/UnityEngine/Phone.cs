@@ -16,12 +16,17 @@ namespace UnityEngine
     public static class ScreenCapture
     {
         /// <summary>
-        /// Writes an empty file of that name into the data folder and prints "screenshot: FILE".
+        /// As Unity writes a capture after its frame is drawn: at the start of the next frame,
+        /// writes an empty file of that name into the data folder and prints "screenshot: FILE".
         /// </summary>
         public static void CaptureScreenshot(string filename)
         {
-            File.WriteAllBytes(Path.Combine(Application.persistentDataPath, filename), new byte[0]);
-            Engine.Print("screenshot: " + filename);
+            string path = Path.Combine(Application.persistentDataPath, filename);
+            Engine.Post(() =>
+            {
+                File.WriteAllBytes(path, new byte[0]);
+                Engine.Print("screenshot: " + filename);
+            });
         }
     }
 
