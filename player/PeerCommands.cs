@@ -1,6 +1,6 @@
 using System;
 using GooglePlayGames;
-using RtmMessages_;
+using RtmMessages;
 using UnityEngine;
 
 /// <summary>

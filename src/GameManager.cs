@@ -233,7 +233,7 @@ public class GameManager : MonoBehaviour
 
         if (!multi || NetworkUtils.IamLeader)
         {
-            RtmMessages_.TrafficCarList list = CreateTrafficList();
+            RtmMessages.TrafficCarList list = CreateTrafficList();
             if (multi)
             {
                 NetworkUtils.SendTrafficCars(list);
@@ -312,9 +312,9 @@ public class GameManager : MonoBehaviour
     /// line to the finish, each of a random prefab. The lanes cycle through all but the last
     /// one, which stays free, so a driver who changes lane can reach the finish.
     /// </summary>
-    public RtmMessages_.TrafficCarList CreateTrafficList()
+    public RtmMessages.TrafficCarList CreateTrafficList()
     {
-        RtmMessages_.TrafficCarList list = RtmMessages_.TrafficCarList.Create();
+        RtmMessages.TrafficCarList list = RtmMessages.TrafficCarList.Create();
         float start = Stage1.position.z + TrafficStartGap;
         float step = (FinishLine.transform.position.z - start) / list.Cars.Length;
         for (int i = 0; i < list.Cars.Length; i++)
@@ -330,9 +330,9 @@ public class GameManager : MonoBehaviour
     /// <summary>
     /// Each car is named Traffic and its index in the list, the index the online hits share.
     /// </summary>
-    private void SpawnTraffic(RtmMessages_.TrafficCarList list)
+    private void SpawnTraffic(RtmMessages.TrafficCarList list)
     {
-        foreach (RtmMessages_.TrafficCar car in list.Cars)
+        foreach (RtmMessages.TrafficCar car in list.Cars)
         {
             GameObject go = (GameObject)Instantiate(TrafficCarPrefabs[car.CarId % TrafficCarPrefabs.Count]);
             go.transform.position = new Vector3(LanePositions[car.LaneIndex % LanePositions.Count], Stage1.position.y, car.PositionZ);

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RtmMessages = RtmMessages_;
 
 /// <summary>
 /// Static state for a one-on-one match. Opponent fields are set by incoming messages and cleared by

@@ -1,5 +1,5 @@
 using UnityEngine;
-using RtmMessages_;
+using RtmMessages;
 using System.Runtime.InteropServices;
 using System;
 using System.Collections.Generic;

@@ -121,13 +121,13 @@ public class RtmGooglePlay : RtmInterface, RealTimeMultiplayerListener
         PlayGamesPlatform.Instance.RealTime.CreateWithInvitationScreen(1, 1, variant, this);
     }
 
-    public override void SendToAll(bool reliable, RtmMessages_.Message message, byte targetViewId)
+    public override void SendToAll(bool reliable, RtmMessages.Message message, byte targetViewId)
     {
         byte[] data = RtmDataManipulator.SerializeMessage(message, targetViewId);
         PlayGamesPlatform.Instance.RealTime.SendMessageToAll(reliable, data);
     }
 
-    public override void SendToParticipant(bool reliable, string participantId, RtmMessages_.Message message, byte targetViewId)
+    public override void SendToParticipant(bool reliable, string participantId, RtmMessages.Message message, byte targetViewId)
     {
         byte[] data = RtmDataManipulator.SerializeMessage(message, targetViewId);
         PlayGamesPlatform.Instance.RealTime.SendMessage(reliable, participantId, data);
@@ -233,7 +233,7 @@ public class RtmGooglePlay : RtmInterface, RealTimeMultiplayerListener
     public void OnRealTimeMessageReceived(bool isReliable, string senderId, byte[] data)
     {
         byte targetViewId = 0;
-        RtmMessages_.Message message = RtmDataManipulator.DeserializeMessage(data, ref targetViewId);
+        RtmMessages.Message message = RtmDataManipulator.DeserializeMessage(data, ref targetViewId);
         if (message == null)
         {
             return;

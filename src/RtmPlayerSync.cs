@@ -32,7 +32,7 @@ public class RtmPlayerSync : MonoBehaviour
     private float fraction;
 
     private NetEntity mEntity;
-    private RtmMessages_.PlayerState mLastState;
+    private RtmMessages.PlayerState mLastState;
     private RtmView mView;
     private Transform mSyncTransform;
 
@@ -83,7 +83,7 @@ public class RtmPlayerSync : MonoBehaviour
             // Gives at most 20 unreliable sends per second.
             yield return new WaitForSeconds(0.05f);
 
-            RtmMessages_.PlayerState state = (RtmMessages_.PlayerState)SerializeState();
+            RtmMessages.PlayerState state = (RtmMessages.PlayerState)SerializeState();
             // mLastState starts zeroed, so the first state away from the origin is always sent.
             if (false == IsStatesEqual(mLastState, state) || StateDirty == true)
             {
@@ -98,7 +98,7 @@ public class RtmPlayerSync : MonoBehaviour
     /// Each field tolerates less than 0.1. For example, a move of 0.05 units between ticks sends
     /// nothing, but any change in the flags does.
     /// </summary>
-    private bool IsStatesEqual(RtmMessages_.PlayerState state1, RtmMessages_.PlayerState state2)
+    private bool IsStatesEqual(RtmMessages.PlayerState state1, RtmMessages.PlayerState state2)
     {
         return
             Mathf.Abs(state1.PositionX - state2.PositionX) < 0.1f &&
@@ -111,12 +111,12 @@ public class RtmPlayerSync : MonoBehaviour
             state1.States == state2.States;
     }
 
-    private void View_MessageIncomeEvent(bool isReliable, string senderId, RtmMessages_.Message message)
+    private void View_MessageIncomeEvent(bool isReliable, string senderId, RtmMessages.Message message)
     {
         switch (message.MessageId)
         { 
-            case RtmMessages_.PlayerState.MESSAGEID:
-                RtmMessages_.PlayerState state = (RtmMessages_.PlayerState)message;
+            case RtmMessages.PlayerState.MESSAGEID:
+                RtmMessages.PlayerState state = (RtmMessages.PlayerState)message;
                 DeserializeState(state);
                 break;
         }
@@ -127,7 +127,7 @@ public class RtmPlayerSync : MonoBehaviour
         mView.MessageIncomeEvent -= View_MessageIncomeEvent;
     }
 
-    private RtmMessages_.PlayerState SerializeState()
+    private RtmMessages.PlayerState SerializeState()
     {
         Vector3 pos = mSyncTransform.localPosition;
         Vector3 rot = mSyncTransform.localEulerAngles;
@@ -137,7 +137,7 @@ public class RtmPlayerSync : MonoBehaviour
             rot = mVehicleControl.Body.transform.localEulerAngles;
         }
 
-        return new RtmMessages_.PlayerState()
+        return new RtmMessages.PlayerState()
         {
             Time = GameManager.Instance.RaceTime,
             PositionX = pos.x,
@@ -155,7 +155,7 @@ public class RtmPlayerSync : MonoBehaviour
     /// The pose at arrival becomes the blend start, and fraction restarts so rotation blends from
     /// there.
     /// </summary>
-    private void DeserializeState(RtmMessages_.PlayerState playerState)
+    private void DeserializeState(RtmMessages.PlayerState playerState)
     {
         Vector3 pos = new Vector3(playerState.PositionX, playerState.PositionY, playerState.PositionZ);
         Vector3 rot = new Vector3(playerState.RotationX, playerState.RotationY, playerState.RotationZ);

@@ -47,7 +47,7 @@ public class RtmView : MonoBehaviour
 
     public event MessageIncomeHandler MessageIncomeEvent;
 
-    public void OnMessageToView(bool isReliable, string senderId, RtmMessages_.Message message)
+    public void OnMessageToView(bool isReliable, string senderId, RtmMessages.Message message)
     {
         if (MessageIncomeEvent != null)
         {
@@ -62,7 +62,7 @@ public class RtmView : MonoBehaviour
     /// <summary>
     /// Sent unreliable to everyone, tagged with this view's id.
     /// </summary>
-    public void Serialize(RtmMessages_.PlayerState state)
+    public void Serialize(RtmMessages.PlayerState state)
     {
         NetworkUtils.Rtm.SendToAll(false, state, ViewId);
     }

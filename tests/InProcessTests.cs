@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using GooglePlayGames;
-using RtmMessages_;
+using RtmMessages;
 using UnityEngine;
 using Xunit;
 

@@ -1,4 +1,4 @@
-using RtmMessages_;
+using RtmMessages;
 using Xunit;
 
 /// <summary>

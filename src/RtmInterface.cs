@@ -6,9 +6,9 @@ public delegate void FloatParameterHandler(float progress);
 public delegate void BoolParameterHandler(bool isSuccess);
 public delegate void StringListParameterHandler(string[] participantIds);
 public delegate void ParticipantParameterHandler(RtmParticipant participant);
-public delegate void BoolStringMessageParameterHandler(bool isReliable, string senderId, RtmMessages_.Message message);
+public delegate void BoolStringMessageParameterHandler(bool isReliable, string senderId, RtmMessages.Message message);
 public delegate void NoParameterHandler();
-public delegate void MessageIncomeHandler(bool isReliable, string senderId, RtmMessages_.Message message);
+public delegate void MessageIncomeHandler(bool isReliable, string senderId, RtmMessages.Message message);
 
 /// <summary>
 /// One player in the current room. Id is the platform participant id and the lookup key, so it is
@@ -72,8 +72,8 @@ public abstract class RtmInterface
     public abstract void LeaveRoom();
     public abstract void QuickMatch1v1(uint variant);
     public abstract void InviteFriends1v1(uint variant);
-    public abstract void SendToAll(bool reliable, RtmMessages_.Message message, byte targetViewId = (byte)RtmView.EnViewId.NoViews);
-    public abstract void SendToParticipant(bool reliable, string participantId, RtmMessages_.Message message, byte targetViewId);
+    public abstract void SendToAll(bool reliable, RtmMessages.Message message, byte targetViewId = (byte)RtmView.EnViewId.NoViews);
+    public abstract void SendToParticipant(bool reliable, string participantId, RtmMessages.Message message, byte targetViewId);
     public abstract void SaveToCloud();
     public abstract void IncrementAchievementBySteps(string achievementID, int steps);
     public abstract void SetAchievementByPercent(string achievementID, float percentage);
@@ -135,7 +135,7 @@ public abstract class RtmInterface
         }
     }
 
-    protected void DispatchNoViewMessageReceived(bool isReliable, string senderId, RtmMessages_.Message message)
+    protected void DispatchNoViewMessageReceived(bool isReliable, string senderId, RtmMessages.Message message)
     {
         if (NoViewMessageReceivedEvent != null)
         {
@@ -252,7 +252,7 @@ public abstract class RtmInterface
     /// <summary>
     /// AllViews (0) goes to every registered view. Ids with no registered view are dropped.
     /// </summary>
-    protected void DistributeMessageToViews(byte targetViewId, bool isReliable, string senderId, RtmMessages_.Message message)
+    protected void DistributeMessageToViews(byte targetViewId, bool isReliable, string senderId, RtmMessages.Message message)
     {
         if (targetViewId == (byte)RtmView.EnViewId.AllViews)
         {
@@ -350,7 +350,7 @@ public abstract class RtmInterface
     private Dictionary<byte, RtmView> mViews;
 }
 
-namespace RtmMessages_
+namespace RtmMessages
 {
 
     /// <summary>

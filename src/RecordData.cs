@@ -1,6 +1,4 @@
 using System;
-using RtmMessages_;
-using UnityEngine;
 
 [Serializable]
 public struct RecordData

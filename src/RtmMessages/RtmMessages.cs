@@ -1,4 +1,4 @@
-namespace RtmMessages_
+namespace RtmMessages
 {
 	public interface Message
 	{
