@@ -13,26 +13,26 @@ public class CarUpgradePack : MonoBehaviour {
     public int Price = 1000;
 
     [Header("Information")]
-    public float SpeedScore = -1000;
-    public float HandlingScore = -1000;
-    public float BrakingScore = -1000;
-    public float NitroScore = -1000;
+    public float SpeedScore = NoDataValue;
+    public float HandlingScore = NoDataValue;
+    public float BrakingScore = NoDataValue;
+    public float NitroScore = NoDataValue;
 
     [Header("Tech Specs")]
-    public float HandlingFactor = -1000;
-    public float BaseSpeedMs = -1000;
-    public float AccelerationRpmPerSecond = -1000;
-    public float BaseRpm = -1000;
-    public float DeaccelerationBrakeMs = -1000;
-    public float DeaccelerationResistanceMs = -1000;
-    public float ShiftUpAccelerationWaitDuration = -1000;
-    public float MaxRpm = -1000;
-    public float ShiftUpRpm = -1000;
-    public float ShiftDownRpm = -1000;
-    public float DiffRatio = -1000;
+    public float HandlingFactor = NoDataValue;
+    public float BaseSpeedMs = NoDataValue;
+    public float AccelerationRpmPerSecond = NoDataValue;
+    public float BaseRpm = NoDataValue;
+    public float DeaccelerationBrakeMs = NoDataValue;
+    public float DeaccelerationResistanceMs = NoDataValue;
+    public float ShiftUpAccelerationWaitDuration = NoDataValue;
+    public float MaxRpm = NoDataValue;
+    public float ShiftUpRpm = NoDataValue;
+    public float ShiftDownRpm = NoDataValue;
+    public float DiffRatio = NoDataValue;
     public List<float> GearRatios;
     public List<float> GearPowers;
-    public float NitroCapacity = -1000;
+    public float NitroCapacity = NoDataValue;
 
     private VehicleControl mController;
 

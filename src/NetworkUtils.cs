@@ -113,7 +113,7 @@ public static class NetworkUtils
             var info = new RtmMessages.Info();
             // Info command codes are 1 race again, 2 finish time, 3 AI car hit and 4 score. They
             // must match HandleInfo.
-            info.Command = 1;
+            info.Command = (int)RtmMessages.Info.EnCommand.RaceAgain;
             info.Data = 1;
             Rtm.SendToAll(true, info);
         }
@@ -132,7 +132,7 @@ public static class NetworkUtils
 
             // Race was finished -> means user have arrived to finish
             var info = new RtmMessages.Info();
-            info.Command = 2;
+            info.Command = (int)RtmMessages.Info.EnCommand.Finished;
             info.Data = intVal;
             Rtm.SendToAll(true, info);
 
@@ -164,7 +164,7 @@ public static class NetworkUtils
     public static void SendHitAICar(int index)
     {
         var hit = new RtmMessages.Info();
-        hit.Command = 3;
+        hit.Command = (int)RtmMessages.Info.EnCommand.HitAICar;
         hit.Data = index;
         Rtm.SendToAll(true, hit);
     }
@@ -172,7 +172,7 @@ public static class NetworkUtils
     public static void SendScore(int score)
     {
         var info = new RtmMessages.Info();
-        info.Command = 4;
+        info.Command = (int)RtmMessages.Info.EnCommand.Score;
         info.Data = score;
         Rtm.SendToAll(true, info);
     }
@@ -181,7 +181,7 @@ public static class NetworkUtils
     {
         var carColor = new RtmMessages.StringMessage();
         // Data1 tags the string's meaning. Only 1, colour, is read on receipt.
-        carColor.Data1 = 1;
+        carColor.Data1 = (short)RtmMessages.StringMessage.EnCommand.Color;
         carColor.Text = Registry.GetCarColor(Registry.CurrentCar);
         Rtm.SendToAll(true, carColor);
     }
@@ -233,19 +233,19 @@ public static class NetworkUtils
         // InvalidCastException. Unknown ids are ignored.
         switch (message.MessageId)
         {
-            case 1: // Ready
+            case RtmMessages.Setup.MESSAGEID: // Ready
                 HandleReady(senderId, (RtmMessages.Setup)message);
                 break;
-            case 2: // Info
+            case RtmMessages.Info.MESSAGEID: // Info
                 HandleInfo(senderId, (RtmMessages.Info)message);
                 break;
-            case 4: // LicensePlate
+            case RtmMessages.LicensePlate.MESSAGEID: // LicensePlate
                 HandleLicensePlate(senderId, (RtmMessages.LicensePlate)message);
                 break;
-            case 5:
+            case RtmMessages.TrafficCarList.MESSAGEID:
                 ReceivedTrafficList = (RtmMessages.TrafficCarList)message;
                 break;
-            case 6:
+            case RtmMessages.StringMessage.MESSAGEID:
                 HandleStringMessage(senderId, (RtmMessages.StringMessage)message);
                 break;
             default:
@@ -275,17 +275,17 @@ public static class NetworkUtils
             return;
         }
 
-        if (message.Command == 1) // RaceAgain
+        if (message.Command == (int)RtmMessages.Info.EnCommand.RaceAgain) // RaceAgain
         {
             OpponentWantsRaceAgain = (1 == message.Data);
         }
-        else if (message.Command == 2) // Race time
+        else if (message.Command == (int)RtmMessages.Info.EnCommand.Finished) // Race time
         {
             var raceTime = message.Data;
             var val = System.BitConverter.GetBytes(raceTime);
             OpponentFinishedAtTime = System.BitConverter.ToSingle(val, 0);
         }
-        else if (message.Command == 3) // HitAICar
+        else if (message.Command == (int)RtmMessages.Info.EnCommand.HitAICar) // HitAICar
         {
             // Remote hits are applied only while a GameManager exists.
             if (GameManager.Instance)
@@ -293,7 +293,7 @@ public static class NetworkUtils
                 GameManager.Instance.HitAICarRemote(message.Data);
             }
         }
-        else if (message.Command == 4) // Score
+        else if (message.Command == (int)RtmMessages.Info.EnCommand.Score) // Score
         {
             OpponentScore = message.Data;
         }
@@ -308,8 +308,7 @@ public static class NetworkUtils
     // TRICKY : this cannot be used for anything else in a 1v1 app
     private static void HandleStringMessage(string senderId, RtmMessages.StringMessage message)
     {
-        var id = message.Data1;
-        if (1 == id) // Color
+        if ((short)RtmMessages.StringMessage.EnCommand.Color == message.Data1) // Color
         {
             OpponentColor = message.Text;
         }
