@@ -33,7 +33,7 @@ public class CarRepository : MonoBehaviour
     {
         if (mCars.ContainsKey(car))
         {
-            GameObject cObject = (GameObject)Instantiate(mCars[car].Car);
+            GameObject cObject = Instantiate(mCars[car].Car);
             if (null != cObject)
             {
                 cObject.name = mCars[car].CarName;
@@ -52,7 +52,7 @@ public class CarRepository : MonoBehaviour
     {
         if (index >= 0 && index < CarList.Count)
         {
-            GameObject cObject = (GameObject)Instantiate(CarList[index].Car);
+            GameObject cObject = Instantiate(CarList[index].Car);
             if (null != cObject)
             {
                 cObject.name = CarList[index].CarName;
@@ -74,7 +74,7 @@ public class CarRepository : MonoBehaviour
 
         if (mCars.ContainsKey(car))
         {
-            GameObject cObject = (GameObject)Instantiate(mCars[car].CarNet);
+            GameObject cObject = Instantiate(mCars[car].CarNet);
             if (null != cObject)
             {
                 cObject.name = mCars[car].CarName;

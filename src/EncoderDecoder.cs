@@ -23,12 +23,12 @@ public static class EncoderDecoder {
     /// <summary>
     /// A null or empty decode result returns the given default.
     /// </summary>
-    public static string Decode(string data, string defaut)
+    public static string Decode(string data, string defaultValue)
     {
         string decoded = XOREncoderDecoder.Decode(data, password);
         if (string.IsNullOrEmpty(decoded))
         {
-            return defaut;
+            return defaultValue;
         }
 
         return decoded;
@@ -120,7 +120,6 @@ public static class EncoderDecoder {
         string decoded = Decode(encodedValue, string.Empty);
         string[] split = decoded.Split(new string[] { ";" }, StringSplitOptions.RemoveEmptyEntries);
 
-        List<string> result = new List<string>(split);
-        return result;
+        return new List<string>(split);
     }
 }

@@ -334,7 +334,7 @@ public class GameManager : MonoBehaviour
     {
         foreach (RtmMessages.TrafficCar car in list.Cars)
         {
-            GameObject go = (GameObject)Instantiate(TrafficCarPrefabs[car.CarId % TrafficCarPrefabs.Count]);
+            GameObject go = Instantiate(TrafficCarPrefabs[car.CarId % TrafficCarPrefabs.Count]);
             go.transform.position = new Vector3(LanePositions[car.LaneIndex % LanePositions.Count], Stage1.position.y, car.PositionZ);
             go.name = "Traffic" + mTraffic.Count;
             mTraffic.Add(new TrafficItem { Car = go });

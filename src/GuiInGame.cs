@@ -1172,8 +1172,7 @@ public class GuiInGame : MonoBehaviour {
     }
 
     private bool HasVideoReward() {
-        bool ok = AdmobHandler.IsRewardedVideoAvailable();
-        return ok;
+        return AdmobHandler.IsRewardedVideoAvailable();
 		
 	}
 

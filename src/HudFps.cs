@@ -46,8 +46,7 @@ public class HudFps : MonoBehaviour
         {
             // display two fractional digits (f2 format)
             float fps = accum / frames;
-            string format = System.String.Format("{0:F2} FPS", fps);
-            mFpsText.text = format;
+            mFpsText.text = System.String.Format("{0:F2} FPS", fps);
 
             timeleft = updateInterval;
             accum = 0.0F;

@@ -31,8 +31,8 @@ public class MeshCombiner : MonoBehaviour
             meshFilters[i].gameObject.SetActive(false);
         }
 
-        transform.transform.GetComponent<MeshFilter>().mesh = new Mesh();
-        transform.transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine.ToArray());
-        transform.transform.gameObject.SetActive(true);
+        transform.GetComponent<MeshFilter>().mesh = new Mesh();
+        transform.GetComponent<MeshFilter>().mesh.CombineMeshes(combine.ToArray());
+        transform.gameObject.SetActive(true);
     }
 }

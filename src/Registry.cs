@@ -315,8 +315,8 @@ public static class Registry
         GameRated = (1 == rGame);
 
         string sMirrorsActive = PlayerPrefs.GetString(KeyMirrorsActive);
-        int mActive = EncoderDecoder.DecodeInt(sMirrorsActive, DefaultMirrorsActive ? 1 : 0);
-        MirrorsActive = (1 == mActive);
+        int mirrorsActive = EncoderDecoder.DecodeInt(sMirrorsActive, DefaultMirrorsActive ? 1 : 0);
+        MirrorsActive = (1 == mirrorsActive);
 
         string sAutomaticTransmisson = PlayerPrefs.GetString(KeyAutomaticTransmisson);
         int aTransmisson = EncoderDecoder.DecodeInt(sAutomaticTransmisson, DefaultAutomaticTransmisson ? 1 : 0);
@@ -360,9 +360,7 @@ public static class Registry
             colorStrings.Add(string.Format("{0}={1}", kvp.Key, kvp.Value));
         }
 
-        string encoded = EncoderDecoder.EncodeListString(colorStrings);
-
-        return encoded;
+        return EncoderDecoder.EncodeListString(colorStrings);
     }
 
     private static void SaveToPlayerPrefs()
@@ -411,8 +409,8 @@ public static class Registry
         string rGame = EncoderDecoder.EncodeInt(GameRated ? 1 : 0);
         PlayerPrefs.SetString(KeyGameRated, rGame);
 
-        string mActive = EncoderDecoder.EncodeInt(MirrorsActive ? 1 : 0);
-        PlayerPrefs.SetString(KeyMirrorsActive, mActive);
+        string mirrorsActive = EncoderDecoder.EncodeInt(MirrorsActive ? 1 : 0);
+        PlayerPrefs.SetString(KeyMirrorsActive, mirrorsActive);
 
         string aTransmisson = EncoderDecoder.EncodeInt(AutomaticTransmisson ? 1 : 0);
         PlayerPrefs.SetString(KeyAutomaticTransmisson, aTransmisson);

@@ -133,7 +133,7 @@ public class RoarCar : MonoBehaviour {
         {
             // Draws a new target 20 times per second, within ±VibrationAmount (±0.01).
             yield return new WaitForSeconds(0.05f);
-            mSteeringWheelVibrationTarget = UnityEngine.Random.Range(-0.01f, VibrationAmount);
+            mSteeringWheelVibrationTarget = UnityEngine.Random.Range(-VibrationAmount, VibrationAmount);
         }
     }
 
@@ -202,7 +202,7 @@ public class RoarCar : MonoBehaviour {
     /// </summary>
     private IEnumerator ChangeGearHandCoroutineForManual()
     {
-        Coroutine gotoSteerRotuine = null;
+        Coroutine gotoSteerRoutine = null;
         // -5 makes the first request always see more than 1 s elapsed, so the hand goes to the
         // lever first.
         float goneLeverOrChangeShiftTime = -5;
@@ -215,10 +215,10 @@ public class RoarCar : MonoBehaviour {
                 {
                     // The return to the wheel is not awaited, so it must be stopped here or two
                     // coroutines would move GearHandTarget at once.
-                    if (null != gotoSteerRotuine)
+                    if (null != gotoSteerRoutine)
                     {
-                        StopCoroutine(gotoSteerRotuine);
-                        gotoSteerRotuine = null;
+                        StopCoroutine(gotoSteerRoutine);
+                        gotoSteerRoutine = null;
                     }
 
                     if ((Time.time - goneLeverOrChangeShiftTime) < 1.0f)
@@ -243,9 +243,9 @@ public class RoarCar : MonoBehaviour {
                         goneLeverOrChangeShiftTime = Time.time;
                     }
                 }
-                else if (Time.time - goneLeverOrChangeShiftTime > 1.0f && null == gotoSteerRotuine)
+                else if (Time.time - goneLeverOrChangeShiftTime > 1.0f && null == gotoSteerRoutine)
                 {
-                    gotoSteerRotuine = StartCoroutine(HandGoToSteerCoroutine(5.0f));
+                    gotoSteerRoutine = StartCoroutine(HandGoToSteerCoroutine(5.0f));
                 }
             }
             else
@@ -288,7 +288,6 @@ public class RoarCar : MonoBehaviour {
     private IEnumerator HandGoToLeverCoroutine(float animationSpeed)
     {
         var t = 0.0f;
-        t = 0.0f;
         
         // Reparenting keeps the world pose, so the lerp below starts from wherever the hand
         // currently is. Duration is about 1/animationSpeed seconds.
@@ -317,7 +316,6 @@ public class RoarCar : MonoBehaviour {
         var pos = GearHandTarget.localPosition;
         var rot = GearHandTarget.localRotation;
 
-        t = 0.0f;
         while (t < 1.0f)
         {
             GearHandTarget.localPosition = Vector3.Lerp(pos, Vector3.zero, t);
@@ -381,16 +379,12 @@ public class RoarCar : MonoBehaviour {
     {
         if (ForwardSpeedKmh >= 50 && mSecondsAbove50KmhStartTime > 0)
         {
-            var time = Time.time - mSecondsAbove50KmhStartTime;
-
-            SecondsAbove50Kmh += time;
+            SecondsAbove50Kmh += Time.time - mSecondsAbove50KmhStartTime;
         }
 
         if (ForwardSpeedKmh >= 100 && mSecondsAbove100KmhStartTime > 0)
         {
-            var time = Time.time - mSecondsAbove100KmhStartTime;
-
-            SecondsAbove100Kmh += time;
+            SecondsAbove100Kmh += Time.time - mSecondsAbove100KmhStartTime;
         }
     }
 
@@ -657,9 +651,7 @@ public class RoarCar : MonoBehaviour {
         {
             if (mSecondsAbove50KmhStartTime > 0)
             {
-                var time = Time.time - mSecondsAbove50KmhStartTime;
-
-                SecondsAbove50Kmh += time;
+                SecondsAbove50Kmh += Time.time - mSecondsAbove50KmhStartTime;
                 mSecondsAbove50KmhStartTime = -1;
             }
         }
@@ -675,9 +667,7 @@ public class RoarCar : MonoBehaviour {
         {
             if (mSecondsAbove100KmhStartTime > 0)
             {
-                var time = Time.time - mSecondsAbove100KmhStartTime;
-
-                SecondsAbove100Kmh += time;
+                SecondsAbove100Kmh += Time.time - mSecondsAbove100KmhStartTime;
                 mSecondsAbove100KmhStartTime = -1;
             }
         }
@@ -692,7 +682,7 @@ public class RoarCar : MonoBehaviour {
             mSteerAngleChangeTimer += UnityEngine.Random.Range(0.2f, 1.0f);
         }
 
-        var s = (float)(5.0f);
+        var s = 5.0f;
 
         s *= mSteer;
 

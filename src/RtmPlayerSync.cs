@@ -83,7 +83,7 @@ public class RtmPlayerSync : MonoBehaviour
             // Gives at most 20 unreliable sends per second.
             yield return new WaitForSeconds(0.05f);
 
-            RtmMessages.PlayerState state = (RtmMessages.PlayerState)SerializeState();
+            RtmMessages.PlayerState state = SerializeState();
             // mLastState starts zeroed, so the first state away from the origin is always sent.
             if (false == IsStatesEqual(mLastState, state) || StateDirty == true)
             {
@@ -271,7 +271,7 @@ public class RtmPlayerSync : MonoBehaviour
     /// </summary>
     public bool IsStateActive(EnStates state)
     {
-        return ((States & state) == state ? true : false);
+        return ((States & state) == state);
     }
 
 }
