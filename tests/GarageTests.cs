@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 3 to 15, the garage, through the player as a new user meets them; then the rules they rest
+/// The garage, through the player as a new user meets it; then the rules it rests
 /// on. The garage's cars: G6 (owned), MI (500) and CV6 (15000); money starts at 750, an ad pays 500.
 /// </summary>
 public class GarageTests

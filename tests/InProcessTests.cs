@@ -35,7 +35,7 @@ public class EngineCollection
 }
 
 /// <summary>
-/// Job 29: the room layer, as the game's callers use it, on the Play Games stand-in.
+/// The room layer, as the game's callers use it, on the Play Games stand-in.
 /// </summary>
 [Collection("Engine")]
 public class RoomTests
@@ -59,7 +59,7 @@ public class RoomTests
         Assert.Equal("Q0", rtm.ParticipantLeader.Id);
         Assert.False(NetworkUtils.IamLeader);
         Assert.Equal("Rival", NetworkUtils.Opponent.Name);
-        Assert.Contains(sent, s => s.Item1 == null && s.Item2[0] == LicensePlate.MESSAGEID && s.Item2[1] == 255);
+        Assert.Contains(sent, s => s.Item1 == null && s.Item2[0] == LicensePlate.MESSAGEID && s.Item2[1] == (byte)RtmView.EnViewId.NoViews);
 
         var got = new List<string>();
         var one = new GameObject("one").AddComponent<RtmView>();
@@ -121,7 +121,7 @@ public class RoomTests
 }
 
 /// <summary>
-/// Job 31: the small scripts that scenes carry, each on objects made as a scene holds them.
+/// The small scripts that scenes carry, each on objects made as a scene holds them.
 /// </summary>
 [Collection("Engine")]
 public class SceneScriptTests

@@ -2,7 +2,7 @@ using RtmMessages;
 using Xunit;
 
 /// <summary>
-/// Job 28: every message the game sends turns into bytes and back, its view id kept.
+/// Every message the game sends turns into bytes and back, its view id kept.
 /// </summary>
 public class MessageTests
 {

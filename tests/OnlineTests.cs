@@ -3,9 +3,9 @@ using System.Text.RegularExpressions;
 using Xunit;
 
 /// <summary>
-/// Jobs 22 to 27, the online race, through the player, the `peer` commands playing the other phone;
-/// then the rules: the winner, view ids and traffic on the follower, variants, shared hits (job 24
-/// also holds the countdown for longer than it lasts).
+/// The online race, through the player, the `peer` commands playing the other phone; then the
+/// rules: the winner, view ids and traffic on the follower, variants, shared hits (and the countdown
+/// held for longer than it lasts).
 /// </summary>
 public class OnlineTests
 {
@@ -31,7 +31,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job22FriendOrRandomShowTheStatusBackLeavesTheRoomFailureShowsAndAJoinLoadsRoad1()
+    public void FriendOrRandomShowTheStatusBackLeavesTheRoomFailureShowsAndAJoinLoadsRoad1()
     {
         var output = Online("Friend", "show", "press BackButton", "peer join Rival", "press MultiplayerRandomButton", "press PlayButton",
             "show", "peer fail", "frames 2", "show", "press BackButton", "press PlayButton", "peer join Rival", "frames 5");
@@ -45,7 +45,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job23InvitationsToRoad1JoinAutoFromTheRaceThroughTheGarageOthersThroughTheInbox()
+    public void InvitationsToRoad1JoinAutoFromTheRaceThroughTheGarageOthersThroughTheInbox()
     {
         var variant = GameManager.GenerateMultiplayerVariant("road1");
         var output = PlayerRun.InGarage(PlayerRun.NewDataDir(), "peer invite auto " + (variant + 100),
@@ -60,7 +60,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job24TheReadyWidgetWaitsForTheOpponentWhoseCarComesWithPlateAndColourThenTheCountdown()
+    public void TheReadyWidgetWaitsForTheOpponentWhoseCarComesWithPlateAndColourThenTheCountdown()
     {
         var output = Race("peer plate RIVAL1", "peer color red", "seconds 6", "show", "peer ready MI", "frames 2", "show", "seconds 1", "show");
         var shows = PlayerRun.Shows(output);
@@ -78,7 +78,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job25TheStateGoesOutTheOpponentFollowsTheMinimapShowsBothAHitIsSharedAndNoPause()
+    public void TheStateGoesOutTheOpponentFollowsTheMinimapShowsBothAHitIsSharedAndNoPause()
     {
         var output = Race("peer ready MI", "seconds 4", "hold GasButton", "peer state -650 1.5", "seconds 1", "show", "seconds 7", "show");
         var shows = PlayerRun.Shows(output);
@@ -93,7 +93,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job26TheFinishShowsBothColumnsTheWinnerAndFiveWinsOpenThePlate()
+    public void TheFinishShowsBothColumnsTheWinnerAndFiveWinsOpenThePlate()
     {
         var again = new[] { "peer info 1 1", "press MultiplayerFinishedWidgetRaceAgainButton", "seconds 1" };
         var races = Enumerable.Repeat(again.Concat(ToTheFinish), 4).SelectMany(r => r);
@@ -114,7 +114,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void Job27BothAskingRestartsTheOpponentLeavingHidesTheButtonAndTheBackgroundOffersTheGarage()
+    public void BothAskingRestartsTheOpponentLeavingHidesTheButtonAndTheBackgroundOffersTheGarage()
     {
         var output = Race(ToTheFinish.Concat(new[] { "peer info 1 1", "press MultiplayerFinishedWidgetRaceAgainButton", "seconds 1" })
             .Concat(ToTheFinish).Concat(new[] { "peer leave", "frames 2", "show", "background", "frames 1", "show",

@@ -6,7 +6,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Jobs 16 to 21, a single race, through the player: from the garage into road1 and around it.
+/// A single race, through the player: from the garage into road1 and around it.
 /// </summary>
 public class RaceTests
 {
@@ -38,7 +38,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job16TheUpgradedCarWaitsOnTheStartLineThroughTheCountdown()
+    public void TheUpgradedCarWaitsOnTheStartLineThroughTheCountdown()
     {
         var garage = new[] { "press UpgradeSpeedButton", "press WidgetYesNoButtonYes", "press UpgradeNitroButton", "press WidgetYesNoButtonYes",
             "press OptionsButton", "press OptionsWidgetTransmissionButton", "press OptionsWidgetCloseButton" };
@@ -55,7 +55,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job17GasGearsTiltBrakeNitroAndTheManualBox()
+    public void GasGearsTiltBrakeNitroAndTheManualBox()
     {
         var output = Race("seconds 4", "hold GasButton", "seconds 3", "show", "tilt 0.1", "keydown N", "seconds 0.5", "show",
             "keyup N", "release GasButton", "tilt 0", "keydown DownArrow", "seconds 1", "show", "keyup DownArrow",
@@ -73,7 +73,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job31TheGaugesTheLcdTheMirrorTheShadowAndTheTrafficMeshWorkInTheRace()
+    public void TheGaugesTheLcdTheMirrorTheShadowAndTheTrafficMeshWorkInTheRace()
     {
         var shows = PlayerRun.Shows(Race("seconds 4", "hold GasButton", "seconds 3", "show", "seconds 3", "show"));
         var speed = shows.Select(show => Gauge(show, "IndicatorSpeed")).ToList();
@@ -103,7 +103,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job18OvertakesScoreWithTheComboAndPopThePoints()
+    public void OvertakesScoreWithTheComboAndPopThePoints()
     {
         var output = Race("tilt 0.3", "seconds 4", "keydown UpArrow", "seconds 7", "show");
         Assert.True(int.Parse(Values(output, "ScoreLabel").Last()) >= 300, output);
@@ -113,7 +113,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job19PauseResumeAndTheRestartAndQuitQuestions()
+    public void PauseResumeAndTheRestartAndQuitQuestions()
     {
         var output = Race("seconds 4", "keydown UpArrow", "seconds 1", "press PauseButton", "show", "seconds 1", "show",
             "press PlayButton", "seconds 0.5", "key Escape", "press RestartButton", "show", "press WidgetYesNoButtonNo",
@@ -127,7 +127,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job20ACrashOffersTheVideoOnceAndTheNextEndsTheRace()
+    public void ACrashOffersTheVideoOnceAndTheNextEndsTheRace()
     {
         var output = Race("seconds 4", "keydown UpArrow", "seconds 8", "show", "press WatchVideoWidgetWatchButton", "seconds 1.5",
             "show", "seconds 10", "show");
@@ -143,7 +143,7 @@ public class RaceTests
     }
 
     [Fact]
-    public void Job21TheFinishPaysTheMoneyThenShareAndQuitToTheGarage()
+    public void TheFinishPaysTheMoneyThenShareAndQuitToTheGarage()
     {
         var output = Drive(Enumerable.Repeat("press MoneyLabel", 10).ToArray(), "tilt 0.3", "keydown UpArrow", "seconds 25", "show",
             "press FinishedWidgetShareButton", "press FinishedWidgetLeaderboardsButton", "press FinishedWidgetQuitButton", "seconds 1", "show");
@@ -154,7 +154,7 @@ public class RaceTests
         // The share starts only once the capture is written.
         Assert.Contains("share: ", output.Substring(output.IndexOf("screenshot: racing-screenshot.png")));
         Assert.Contains("social: leaderboards", output);
-        Assert.Contains("MoneyLabel: " + (750 + money), output);
+        Assert.Contains("MoneyLabel: " + (Registry.DefaultMoney + money), output);
     }
 }
 

@@ -3,7 +3,7 @@ using System.Linq;
 using Xunit;
 
 /// <summary>
-/// Jobs 1, 2 and 30: the consent dialog, the intro, and settings kept across launches.
+/// The consent dialog, the intro, and settings kept across launches.
 /// </summary>
 public class StartTests
 {

@@ -286,8 +286,7 @@ namespace GooglePlayGames
         {
             if (mSignedIn)
             {
-                Slot slot = mSlots[metadata.Filename];
-                slot.Data = (byte[])data.Clone();
+                mSlots[metadata.Filename].Data = (byte[])data.Clone();
             }
             SavedGameRequestStatus status = Status;
             Engine.Post(() => callback(status, metadata));
